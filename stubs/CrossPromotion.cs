@@ -1,0 +1,82 @@
+// Stand-in for the cross-promotion SDK: the controller singleton that shows or hides the promotion
+// overlay (nothing is drawn) and its settings, whose server endpoints come from a settings file
+// (crosspromotion.xml beside the program, or SettingsPath).
+using System;
+using System.IO;
+using System.Xml.Linq;
+using UnityEngine;
+using net.cape.crosspromotion.model;
+
+public class CrossPromotionController : MonoBehaviour {
+
+	public static CrossPromotionController Instance;
+	public static string SettingsPath = Path.Combine(AppContext.BaseDirectory, "crosspromotion.xml");
+
+	// The SDK's sleep check answers this; only a test sets it.
+	public bool sleeping;
+
+	public event Action<bool> OnCrossPromoActivated;
+
+	public bool IsActive { get; private set; }
+
+	ConfigParser config;
+
+	void Awake(){
+		Instance = this;
+		config = new ConfigParser(XDocument.Load(SettingsPath));
+	}
+
+	public void Show(){
+		SetActive(true);
+	}
+
+	public void Hide(){
+		SetActive(false);
+	}
+
+	void SetActive(bool active){
+		IsActive = active;
+		if(OnCrossPromoActivated != null)
+			OnCrossPromoActivated(active);
+	}
+
+	public bool UpdateSleepStatus(){
+		return sleeping;
+	}
+
+	public ConfigParser GetConfigParser(){
+		return config;
+	}
+}
+
+namespace net.cape.crosspromotion.model {
+
+	public class ConfigParser {
+
+		EndPoints endPoints;
+
+		public ConfigParser(XDocument settings){
+			endPoints = new EndPoints(settings.Root.Element("endpoints"));
+		}
+
+		public EndPoints GetEndPoints(){
+			return endPoints;
+		}
+	}
+
+	public class EndPoints {
+
+		XElement endpoints;
+
+		public EndPoints(XElement endpoints){
+			this.endpoints = endpoints;
+		}
+
+		public string GetElementValue(string key){
+			foreach(XElement e in endpoints.Elements("endpoint"))
+				if((string)e.Attribute("name") == key)
+					return e.Value;
+			return null;
+		}
+	}
+}
