@@ -1,0 +1,4 @@
+public static class CinemaScene {
+	public static void Register(){
+	}
+}

@@ -1,0 +1,4 @@
+public static class MakeFoodScene {
+	public static void Register(){
+	}
+}
