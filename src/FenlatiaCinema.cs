@@ -190,7 +190,6 @@ public class FenlatiaCinema : MonoBehaviour {
 		bool allfailed = true;
 		foreach(VideoInfoItem vi in allvideos)
 		{
-			isLoadingVideoInfo = true;
 			bool retry = true;
 			int retrycount = 0;
 			// Up to 10 attempts per item. A 40 s timeout or a reply with no preview URL triggers a
@@ -199,6 +198,7 @@ public class FenlatiaCinema : MonoBehaviour {
 			{
 				retry = false;
 				retrycount++;
+				isLoadingVideoInfo = true;
 				isLoadingVideoInfoError = false;
 				// Both flags have to be set before this call, because the loader can report
 				// through the handlers while the call is still running.
