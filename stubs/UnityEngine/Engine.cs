@@ -19,6 +19,10 @@ namespace UnityEngine {
 		internal static string pendingLoad;
 		internal static int pendingLoadFrame;
 		internal static AsyncOperation pendingOp;
+		static bool stepping;
+
+		// The frame that things done now belong to; between steps it is the last frame run.
+		internal static int CurrentFrame { get { return stepping ? Time.frameCount : Time.frameCount - 1; } }
 
 		class Finger { public Vector2 pos, last; public bool down, up, began; }
 		static Dictionary<int, Finger> fingers = new Dictionary<int, Finger>();
@@ -41,6 +45,7 @@ namespace UnityEngine {
 			pendingAdditive.Clear();
 			pendingLoad = null;
 			pendingOp = null;
+			stepping = false;
 			Scenes.Clear();
 			fingers.Clear();
 			pendingKeys.Clear();
@@ -84,6 +89,7 @@ namespace UnityEngine {
 		}
 
 		public static void Step(){
+			stepping = true;
 			LoadScenes();
 			UpdateInput();
 			MouseEvents();
@@ -98,6 +104,7 @@ namespace UnityEngine {
 			foreach(MonoBehaviour mb in scripts.ToArray())
 				if(mb.started && Runs(mb)) Message(mb, "LateUpdate");
 			ProcessDestroys();
+			stepping = false;
 			Time.frameCount++;
 			Time.now = Time.frameCount * (double)FrameTime;
 		}
@@ -271,7 +278,7 @@ namespace UnityEngine {
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			Coroutine co = new Coroutine{ owner = owner, routine = routine, methodName = name, frame = Time.frameCount };
+			Coroutine co = new Coroutine{ owner = owner, routine = routine, methodName = name, frame = CurrentFrame };
 			coroutines.Add(co);
 			Advance(co);
 			return co;

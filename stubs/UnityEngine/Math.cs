@@ -96,7 +96,7 @@ namespace UnityEngine {
 		}
 		static float Wrap(double rad){
 			float d = (float)(rad * 180.0 / Math.PI);
-			if(d < 0) d += 360f;
+			if(d <= 0f) d += 360f;
 			return d >= 360f ? d - 360f : d;
 		}
 

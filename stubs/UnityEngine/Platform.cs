@@ -21,7 +21,7 @@ namespace UnityEngine {
 			AsyncOperation op = new AsyncOperation();
 			if(Engine.HasScene(levelName)){
 				Engine.pendingLoad = levelName;
-				Engine.pendingLoadFrame = Time.frameCount;
+				Engine.pendingLoadFrame = Engine.CurrentFrame;
 				Engine.pendingOp = op;
 			}
 			else op.isDone = true;
