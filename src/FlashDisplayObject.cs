@@ -9,7 +9,8 @@ public class FlashDisplayObject : MonoBehaviour {
 		useSharedMesh, //the mesh of the object is directly taken from the flash-library
 		ownMeshInEditorOnly, //a mesh is generated in the editor (in edit mode)
 		ownMesh, //a mesh is generated at edit time and in play mode
-		includeInParent
+		includeInParent,
+		includeInTopmostMovieClip
 	}
 	public eMeshGenerationType meshGeneration = eMeshGenerationType.ownMesh;
 
@@ -35,7 +36,7 @@ public class FlashDisplayObject : MonoBehaviour {
 	
 	}
 
-    public void MeshNeedsUpdate()
+    public virtual void MeshNeedsUpdate()
     {
 
     }
