@@ -62,6 +62,7 @@ namespace UnityEngine {
 			Screen.height = 768;
 			Application.loadedLevelName = "";
 			Application.isPlaying = true;
+			Handheld.lastMovie = null;
 		}
 
 		public static void Press(int finger, Vector2 screenPoint){
@@ -327,9 +328,9 @@ namespace UnityEngine {
 			while(destroyQueue.Count > 0){
 				Object o = destroyQueue[0];
 				destroyQueue.RemoveAt(0);
-				if(o.destroyed) continue;
+				if(o.destroyed || o is Transform) continue;
 				if(o is GameObject) DestroyObject((GameObject)o);
-				else if(o is Component && !(o is Transform)) DestroyComponent((Component)o);
+				else if(o is Component) DestroyComponent((Component)o);
 				else o.destroyed = true;
 			}
 		}

@@ -51,6 +51,11 @@ namespace UnityEngine {
 
 		public static float Distance(Vector3 a, Vector3 b){ return (a - b).magnitude; }
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t){ t = Mathf.Clamp01(t); return a + (b - a) * t; }
+		public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta){
+			Vector3 d = target - current;
+			float m = d.magnitude;
+			return m <= maxDistanceDelta || m == 0f ? target : current + d / m * maxDistanceDelta;
+		}
 		public static Vector3 Scale(Vector3 a, Vector3 b){ return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 		public static float Dot(Vector3 a, Vector3 b){ return a.x * b.x + a.y * b.y + a.z * b.z; }
 		public static Vector3 Cross(Vector3 a, Vector3 b){ return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x); }
@@ -198,6 +203,11 @@ namespace UnityEngine {
 		public static int Clamp(int v, int lo, int hi){ return v < lo ? lo : v > hi ? hi : v; }
 		public static float Clamp01(float v){ return Clamp(v, 0f, 1f); }
 		public static float Lerp(float a, float b, float t){ return a + (b - a) * Clamp01(t); }
+		public static float SmoothStep(float from, float to, float t){
+			t = Clamp01(t);
+			t = -2f * t * t * t + 3f * t * t;
+			return to * t + from * (1f - t);
+		}
 		public static float Sin(float f){ return (float)Math.Sin(f); }
 		public static float Cos(float f){ return (float)Math.Cos(f); }
 		public static float Atan2(float y, float x){ return (float)Math.Atan2(y, x); }

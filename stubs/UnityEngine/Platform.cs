@@ -92,6 +92,7 @@ namespace UnityEngine {
 	public sealed class WWW {
 		static readonly HttpClient client = new HttpClient();
 		volatile bool done;
+		volatile float loaded;
 		string err;
 		byte[] data = new byte[0];
 
@@ -101,8 +102,17 @@ namespace UnityEngine {
 				try {
 					if(url.StartsWith("file://")) data = File.ReadAllBytes(new Uri(url).LocalPath);
 					else {
-						using(HttpResponseMessage r = await client.GetAsync(url)){
-							data = await r.Content.ReadAsByteArrayAsync();
+						using(HttpResponseMessage r = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
+						using(Stream s = await r.Content.ReadAsStreamAsync()){
+							long? length = r.Content.Headers.ContentLength;
+							MemoryStream ms = new MemoryStream();
+							byte[] buf = new byte[16384];
+							int n;
+							while((n = await s.ReadAsync(buf, 0, buf.Length)) > 0){
+								ms.Write(buf, 0, n);
+								if(length > 0) loaded = (float)ms.Length / length.Value;
+							}
+							data = ms.ToArray();
 							if((int)r.StatusCode >= 400) err = (int)r.StatusCode + " " + r.ReasonPhrase;
 						}
 					}
@@ -114,7 +124,7 @@ namespace UnityEngine {
 
 		public string url { get; private set; }
 		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1f : 0f; } }
+		public float progress { get { return done ? 1f : Math.Min(loaded, 0.99f); } }
 		public string error { get { return done ? err : null; } }
 		public byte[] bytes { get { return done ? data : new byte[0]; } }
 		public string text { get { return done ? new UTF8Encoding(false).GetString(data) : ""; } }
@@ -132,7 +142,10 @@ namespace UnityEngine {
 
 	public static class Handheld {
 		// Playback would block until the movie ends; here it only logs the file.
+		public static string lastMovie;
+
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode){
+			lastMovie = path;
 			Debug.Log("PlayFullScreenMovie: " + path);
 			return true;
 		}

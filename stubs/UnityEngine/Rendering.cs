@@ -81,6 +81,7 @@ namespace UnityEngine {
 	public class Material : Object {
 		System.Collections.Generic.Dictionary<string, Texture> textures = new System.Collections.Generic.Dictionary<string, Texture>();
 
+		public Material(Shader shader){}
 		public Material(Material source){
 			name = source.name;
 			textures = new System.Collections.Generic.Dictionary<string, Texture>(source.textures);
@@ -91,6 +92,10 @@ namespace UnityEngine {
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public void SetTexture(string propertyName, Texture value){ textures[propertyName] = value; }
 		public Texture GetTexture(string propertyName){ Texture t; return textures.TryGetValue(propertyName, out t) ? t : null; }
+	}
+
+	public sealed class Shader : Object {
+		public static Shader Find(string name){ return new Shader{ name = name }; }
 	}
 
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33 }
