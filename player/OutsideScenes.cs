@@ -22,11 +22,11 @@ public static class OutsideScenes {
 		scene.mcDoor.gameObject.AddComponent<Hintable>();
 		scene.mcDelivery.gameObject.AddComponent<Hintable>();
 		scene.mcAnim.gameObject.AddComponent<PlayAnimOnClick>().anim_frame = "wave";
-		SceneKit.Clip(fam, "startbutton", "mc_btnStartAnim", new Vector3(512, 300, -1), true);
-		scene.TVButtonHolder = SceneKit.Clip(fam, "tvholder", "TVButtonHolder", new Vector3(900, 650, 0));
-		scene.TVButton = SceneKit.Clip(fam, "tvbutton", "TVButton", new Vector3(900, 650, -1), true);
+		SceneKit.Clip(fam, "shop_startbutton", "mc_btnStartAnim", new Vector3(512, 300, -1), true);
+		scene.TVButtonHolder = SceneKit.Clip(fam, "shop_tvholder", "TVButtonHolder", new Vector3(900, 650, 0));
+		scene.TVButton = SceneKit.Clip(fam, "shop_tvbutton", "TVButton", new Vector3(900, 650, -1), true);
 		scene.hintPF = new GameObject("Hint").AddComponent<Hint>();
-		scene.hintPF.pointer = SceneKit.Clip(fam, "hintpointer", "HintPointer", new Vector3(0, 0, -2));
+		scene.hintPF.pointer = SceneKit.Clip(fam, "shop_hintpointer", "HintPointer", new Vector3(0, 0, -2));
 	}
 
 	static void BuildShutDown(){
@@ -39,21 +39,21 @@ public static class OutsideScenes {
 
 	// The pieces both scene scripts hold, set on their fields of the same names.
 	static void BuildShopFront(GameBase scene, FlashAnimationManager fam){
-		Set(scene, "mcSky", SceneKit.Clip(fam, "sky", "Sky", new Vector3(512, 600, 5)));
-		Set(scene, "mcWindow", SceneKit.Clip(fam, "window", "Window", new Vector3(760, 360, 0), true));
-		Set(scene, "mcSignInFrontOfShop", SceneKit.Clip(fam, "frontsign", "FrontSign", new Vector3(400, 150, 0), true));
-		Set(scene, "mcParasol", SceneKit.Clip(fam, "parasol", "Parasol", new Vector3(250, 300, 0), true));
-		Set(scene, "mcDoor", SceneKit.Clip(fam, "door", "Door", new Vector3(600, 180, 0), true));
-		Set(scene, "mcDelivery", SceneKit.Clip(fam, "delivery", "Delivery", new Vector3(850, 180, -1), true));
-		Set(scene, "mcAnim", SceneKit.Clip(fam, "shopanim", "ShopAnim", new Vector3(120, 130, 0), true));
-		FlashMovieClip roofSign = SceneKit.Clip(fam, "roofsign", "RoofSign", new Vector3(512, 660, 0));
-		SceneKit.Clip(fam, "roofsignfood", "RoofSignFood", new Vector3(512, 660, -1)).transform.parent = roofSign.transform;
+		Set(scene, "mcSky", SceneKit.Clip(fam, "shop_sky", "Sky", new Vector3(512, 600, 5)));
+		Set(scene, "mcWindow", SceneKit.Clip(fam, "shop_window", "Window", new Vector3(760, 360, 0), true));
+		Set(scene, "mcSignInFrontOfShop", SceneKit.Clip(fam, "shop_frontsign", "FrontSign", new Vector3(400, 150, 0), true));
+		Set(scene, "mcParasol", SceneKit.Clip(fam, "shop_parasol", "Parasol", new Vector3(250, 300, 0), true));
+		Set(scene, "mcDoor", SceneKit.Clip(fam, "shop_door", "Door", new Vector3(600, 180, 0), true));
+		Set(scene, "mcDelivery", SceneKit.Clip(fam, "shop_delivery", "Delivery", new Vector3(850, 180, -1), true));
+		Set(scene, "mcAnim", SceneKit.Clip(fam, "shop_anim", "ShopAnim", new Vector3(120, 130, 0), true));
+		FlashMovieClip roofSign = SceneKit.Clip(fam, "shop_roofsign", "RoofSign", new Vector3(512, 660, 0));
+		SceneKit.Clip(fam, "shop_roofsignfood", "RoofSignFood", new Vector3(512, 660, -1)).transform.parent = roofSign.transform;
 		Set(scene, "roofSign", roofSign);
 		FlashMovieClip[] buttons = new FlashMovieClip[3];
 		for(int i = 0; i < 3; i++)
-			buttons[i] = SceneKit.Clip(fam, "foodbutton", "FoodButton" + i, new Vector3(300 + 212 * i, 480, -1), true);
+			buttons[i] = SceneKit.Clip(fam, "shop_foodbutton", "FoodButton" + i, new Vector3(300 + 212 * i, 480, -1), true);
 		Set(scene, "mcFoodButtons", buttons);
-		Set(scene, "mcSplash", SceneKit.Clip(fam, "splash", "Splash", new Vector3(512, 384, -1)));
+		Set(scene, "mcSplash", SceneKit.Clip(fam, "shop_splash", "Splash", new Vector3(512, 384, -1)));
 	}
 
 	// Sets a field as the engine's scene data would, private ones too.

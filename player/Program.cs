@@ -25,11 +25,11 @@ public static class Player {
 
 		FlashAnimationManager fam = SceneKit.Manager("FlashAnimation_Main");
 		fam.transform.parent = go.transform;
-		OutsideScenes.Set(main, "loader", SceneKit.Clip(fam, "loader", "loader", new Vector3(512, 384, -5)));
-		OutsideScenes.Set(main, "blackFadeLayer", SceneKit.Clip(fam, "blackfade", "blackFadeLayer", new Vector3(512, 384, -4)));
-		OutsideScenes.Set(main, "greenFadeLayer", SceneKit.Clip(fam, "greenfade", "greenFadeLayer", new Vector3(512, 384, -3)));
-		OutsideScenes.Set(main, "icons", SceneKit.Clip(fam, "icons", "icons", new Vector3(512, 384, -2)));
-		FlashMovieClip arrow = SceneKit.Clip(fam, "backarrow", "backarrow", new Vector3(50, 718, -6), true);
+		OutsideScenes.Set(main, "loader", SceneKit.Clip(fam, "boot_loader", "loader", new Vector3(512, 384, -5)));
+		OutsideScenes.Set(main, "blackFadeLayer", SceneKit.Clip(fam, "boot_blackfade", "blackFadeLayer", new Vector3(512, 384, -4)));
+		OutsideScenes.Set(main, "greenFadeLayer", SceneKit.Clip(fam, "boot_greenfade", "greenFadeLayer", new Vector3(512, 384, -3)));
+		OutsideScenes.Set(main, "icons", SceneKit.Clip(fam, "boot_icons", "icons", new Vector3(512, 384, -2)));
+		FlashMovieClip arrow = SceneKit.Clip(fam, "boot_backarrow", "backarrow", new Vector3(50, 718, -6), true);
 		OutsideScenes.Set(main, "backarrow", arrow.gameObject.AddComponent<BackArrow>());
 
 		GameObject cam = new GameObject("mycam");
