@@ -54,8 +54,11 @@ public class FlashMovieClip : FlashDisplayObject {
 		}
 	}
 
+	// A clip without a mother takes the first manager above it.
 	void OnEnable()
 	{
+		for (Transform t = transform.parent; !mother && t != null; t = t.parent)
+			mother = t.GetComponent<FlashAnimationManager>();
 		if (mother)
 		{
 			mother.registerMovieClip(this);
