@@ -94,6 +94,7 @@ public class PopItem : MonoBehaviour
 			transform.position = bez.GetPointAtTime(tim);
 			tim += Time.deltaTime * spd;
 		}
+		transform.position = bez.GetPointAtTime(1);
 
         // The sound event name is "land" followed by the family.
         FlashSoundEventHandler.curHandler.SoundEventReceived("land"+family, this.GetComponent<FlashMovieClip>());
