@@ -106,9 +106,9 @@ public class FlashMovieClip : FlashDisplayObject {
 	void enterFrame(int f)
 	{
 		curFrame = f;
-		string[] lb = myseq.frames[f].label.Split('_');
-		if ((lb[0] == "sound" || lb[0] == "soundevent") && lb.Length > 1)
-			mother.OnMovieClipSoundEvent(lb[1], this);
+		string label = myseq.frames[f].label;
+		if (isSoundLabel(label))
+			mother.OnMovieClipSoundEvent(label.Split('_')[1], this);
 	}
 
 	bool hasSequence()
@@ -125,7 +125,7 @@ public class FlashMovieClip : FlashDisplayObject {
 
 	static bool isSoundLabel(string label)
 	{
-		return label.StartsWith("sound_") || label.StartsWith("soundevent_");
+		return label.StartsWith("sound_", System.StringComparison.Ordinal) || label.StartsWith("soundevent_", System.StringComparison.Ordinal);
 	}
 
 	public LabelRange getAnimationSequence(string label)
