@@ -27,6 +27,7 @@ public static class OutsideScenes {
 		scene.TVButton = SceneKit.Clip(fam, "shop_tvbutton", "TVButton", new Vector3(900, 650, -1), true);
 		scene.hintPF = new GameObject("Hint").AddComponent<Hint>();
 		scene.hintPF.pointer = SceneKit.Clip(fam, "shop_hintpointer", "HintPointer", new Vector3(0, 0, -2));
+		scene.hintPF.pointer.gameObject.SetActive(false);
 	}
 
 	static void BuildShutDown(){
