@@ -17,7 +17,8 @@ public class CrossPromotionController : MonoBehaviour {
 
 	public event Action<bool> OnCrossPromoActivated;
 
-	public bool IsActive { get; private set; }
+	// True only while the user has the promotion open; showing its entry point leaves taps to the game.
+	public bool IsActive { get; set; }
 
 	ConfigParser config;
 
@@ -35,7 +36,6 @@ public class CrossPromotionController : MonoBehaviour {
 	}
 
 	void SetActive(bool active){
-		IsActive = active;
 		if(OnCrossPromoActivated != null)
 			OnCrossPromoActivated(active);
 	}
