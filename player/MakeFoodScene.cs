@@ -70,7 +70,7 @@ public static class MakeFoodScene {
 	// to a row, scrolling with the tray; the build place right of the fridge.
 	static MenuBar BuildMenu(FlashAnimationManager fam){
 		MenuBar menu = SceneKit.Clip(fam, "inside_menubar", "Menu", new Vector3(550, 384, 0)).gameObject.AddComponent<MenuBar>();
-		menu.fridgeScrollBg = SceneKit.Clip(fam, "inside_fridgebg", "FridgeScrollBg", new Vector3(550, 384, 10), true);
+		menu.fridgeScrollBg = SceneKit.Clip(fam, "inside_fridgebg", "FridgeScrollBg", new Vector3(550, 384, 30), true);
 		menu.fridgeScrollBg.GetComponent<BoxCollider>().size = new Vector3(500, 768, 1);
 		menu.tray = SceneKit.Clip(fam, "inside_tray", "Tray", new Vector3(550, 260, 0));
 		menu.foodOrig = SceneKit.Clip(fam, "inside_food", "FoodOrig", new Vector3(550, 260, -2));

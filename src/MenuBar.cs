@@ -196,8 +196,8 @@ public class MenuBar : MonoBehaviour
 						FlashMovieClip foodImPointingAt = hit.collider.GetComponent<FlashMovieClip>();
 
 						// Tapping an assembled item removes only the last assembled one, whichever
-						// was hit.
-						if (myGamShopRef.isAnAssembledItem(foodImPointingAt))
+						// was hit, once per touch: on the frame it begins.
+						if (myGamShopRef.isAnAssembledItem(foodImPointingAt) && Utils.GetInputPointDown(i))
 						{
 							
 							myGamShopRef.popLastAssembledItem();
