@@ -236,7 +236,7 @@ public class FlashMovieClip : FlashDisplayObject {
 		if (!hasSequence() || spriteChildren.Length == 0)
 			return;
 		disableAllDisableableSprites();
-		foreach (TPSpriteManager.TPSprite s in myseq.frames[(int)curFrame % numFrames].sprites)
+		foreach (TPSpriteManager.TPSprite s in myseq.frames[(int)curFrame].sprites)
 			spriteWasQueued(s, null, null);
 	}
 
@@ -284,9 +284,10 @@ public class FlashMovieClip : FlashDisplayObject {
 		mother.putMovieclipToTop(this);
 	}
 
+	// Inactive children are included: an inactive sub-clip hides its part of the timeline.
 	public FlashMovieClip[] getChildren()
 	{
-		return GetComponentsInChildren<FlashMovieClip>();
+		return GetComponentsInChildren<FlashMovieClip>(true);
 	}
 
 	public Bounds getBounds()
