@@ -128,5 +128,6 @@ public static class Program {
 				Console.WriteLine(e.Message);
 			}
 		}
+		Application.Quit();
 	}
 }

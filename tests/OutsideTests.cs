@@ -118,4 +118,42 @@ public class OutsideTests {
 		Run("tap TVButton", "wait 1.5");
 		Assert.Empty(asked);
 	}
+
+	[Fact]
+	public void HintPointsAtTheActiveHintableAfterIdleSeconds(){
+		Boot(null);
+		Run("wait 2", "tap mc_btnStartAnim", "wait 5", "tap FoodButton0", "wait 2", "wait 3");
+		Transform pointer = Object.FindObjectOfType<Hint>().pointer.transform;
+		Assert.False(pointer.gameObject.activeSelf);
+		Run("wait 1.5");
+		Assert.True(pointer.gameObject.activeSelf);
+		Assert.Equal(GameObject.Find("Parasol").transform.position.x, pointer.position.x);
+		Run("tap Parasol", "wait 4.5");
+		Assert.Equal(GameObject.Find("Door").transform.position.x, pointer.position.x);
+	}
+
+	[Fact]
+	public void UtilTouchFollowsItsOwnFingerUntilItIsLifted(){
+		Engine.Clear();
+		Engine.Press(0, new Vector2(10, 10));
+		Engine.Press(1, new Vector2(500, 500));
+		Engine.Step();
+		Assert.Equal(2, Utils.GetNumInputPoints());
+		Assert.True(Utils.GetInputPointDown(1));
+		Utils.UtilTouch touch = Utils.GetTouch(1);
+		Assert.Equal(TouchPhase.Began, touch.myTouch.phase);
+
+		Engine.Release(0);
+		Engine.Move(1, new Vector2(600, 400));
+		Engine.Step();
+		Engine.Step();
+		Assert.Equal(1, Utils.GetNumInputPoints());
+		Assert.False(Utils.GetInputPointDown(0));
+		Assert.False(touch.GetUp());
+		Assert.Equal(new Vector2(600, 400), touch.GetPoint());
+
+		Engine.Release(1);
+		Engine.Step();
+		Assert.True(touch.GetUp());
+	}
 }
