@@ -1,6 +1,7 @@
-// Stand-in for the cross-promotion SDK: the controller singleton that shows or hides the promotion
-// overlay (nothing is drawn) and its settings, whose server endpoints come from a settings file
-// (crosspromotion.xml beside the program, or SettingsPath).
+// Stand-in for the cross-promotion SDK: the controller singleton that shows or hides the
+// promotion's entry point and tells when the promotion is opened or closed (nothing is drawn), and
+// its settings, whose server endpoints come from a settings file (crosspromotion.xml beside the
+// program, or SettingsPath).
 using System;
 using System.IO;
 using System.Xml.Linq;
@@ -17,9 +18,23 @@ public class CrossPromotionController : MonoBehaviour {
 
 	public event Action<bool> OnCrossPromoActivated;
 
-	// True only while the user has the promotion open; showing its entry point leaves taps to the game.
-	public bool IsActive { get; set; }
+	// Whether the promotion's entry point is showing.
+	public bool shown;
 
+	// True only while the user has the promotion open (a test sets it; nothing is drawn to tap);
+	// showing its entry point leaves taps to the game. A change raises OnCrossPromoActivated.
+	public bool IsActive {
+		get { return active; }
+		set {
+			if(active == value)
+				return;
+			active = value;
+			if(OnCrossPromoActivated != null)
+				OnCrossPromoActivated(value);
+		}
+	}
+
+	bool active;
 	ConfigParser config;
 
 	void Awake(){
@@ -28,16 +43,11 @@ public class CrossPromotionController : MonoBehaviour {
 	}
 
 	public void Show(){
-		SetActive(true);
+		shown = true;
 	}
 
 	public void Hide(){
-		SetActive(false);
-	}
-
-	void SetActive(bool active){
-		if(OnCrossPromoActivated != null)
-			OnCrossPromoActivated(active);
+		shown = false;
 	}
 
 	public bool UpdateSleepStatus(){
