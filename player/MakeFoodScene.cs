@@ -51,7 +51,6 @@ public static class MakeFoodScene {
 		scene.speechBubbleFood = order;
 
 		scene.menu = BuildMenu(fam);
-		scene.fingerHelp = scene.menu.fingerHelp;
 		scene.fridgeDoorAnim = SceneKit.Clip(fam, "inside_fridgedoor", "FridgeDoor", new Vector3(550, 384, -1));
 		scene.buildRoot = new GameObject("BuildRoot").transform;
 		scene.buildRoot.parent = scene.insideShop.transform;
