@@ -16,6 +16,7 @@ public class CinemaTests : IDisposable {
 	readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
 	readonly ConcurrentDictionary<string, int> hits = new ConcurrentDictionary<string, int>();
 	readonly string url = "http://127.0.0.1:" + FreePort() + "/";
+	readonly string oldSettings = CrossPromotionController.SettingsPath, oldDataPath = Application.persistentDataPath;
 	HttpListener http;
 
 	static int FreePort(){
@@ -81,6 +82,8 @@ public class CinemaTests : IDisposable {
 		if(http != null)
 			http.Close();
 		Engine.Clear();
+		CrossPromotionController.SettingsPath = oldSettings;
+		Application.persistentDataPath = oldDataPath;
 		Directory.Delete(dir, true);
 	}
 
@@ -168,6 +171,7 @@ public class CinemaTests : IDisposable {
 		Start();
 		RunUntil(Loaded);
 		Engine.Run(5);
+		Assert.Equal(new Vector3(512, 384, -10), Camera.mainCamera.transform.position);
 		VideoItem[] tiles = Tiles();
 		Vector2 from = Engine.ScreenPointOf(tiles[0].gameObject);
 		Engine.Press(0, from);
