@@ -89,7 +89,9 @@ namespace UnityEngine {
 			for(int i = 0; i < frames; i++) Step();
 		}
 
+		// While a download is in flight a frame lasts its 1/60 s of real time, as on a device.
 		public static void Step(){
+			long start = System.Diagnostics.Stopwatch.GetTimestamp();
 			stepping = true;
 			LoadScenes();
 			UpdateInput();
@@ -108,6 +110,10 @@ namespace UnityEngine {
 			stepping = false;
 			Time.frameCount++;
 			Time.now = Time.frameCount * (double)FrameTime;
+			if(WWW.inFlight > 0){
+				TimeSpan left = TimeSpan.FromSeconds(FrameTime) - System.Diagnostics.Stopwatch.GetElapsedTime(start);
+				if(left > TimeSpan.Zero) System.Threading.Thread.Sleep(left);
+			}
 		}
 
 		static bool Runs(MonoBehaviour mb){ return !mb.destroyed && mb.enabledSelf && mb.gameObject.activeInHierarchy; }

@@ -91,6 +91,7 @@ namespace UnityEngine {
 	// The request runs in the background from the constructor on; callers poll isDone each frame.
 	public sealed class WWW {
 		static readonly HttpClient client = new HttpClient();
+		internal static int inFlight;
 		volatile bool done;
 		volatile float loaded;
 		string err;
@@ -98,6 +99,7 @@ namespace UnityEngine {
 
 		public WWW(string url){
 			this.url = url;
+			System.Threading.Interlocked.Increment(ref inFlight);
 			Task.Run(async () => {
 				try {
 					if(url.StartsWith("file://")) data = File.ReadAllBytes(new Uri(url).LocalPath);
@@ -119,6 +121,7 @@ namespace UnityEngine {
 				}
 				catch(Exception e){ err = e.Message; }
 				done = true;
+				System.Threading.Interlocked.Decrement(ref inFlight);
 			});
 		}
 
