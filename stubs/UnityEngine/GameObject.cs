@@ -99,7 +99,7 @@ namespace UnityEngine {
 		public void SendMessage(string methodName, object value, SendMessageOptions options){
 			bool received = false;
 			foreach(Component c in components.ToArray()){
-				if(!(c is MonoBehaviour) || c.destroyed) continue;
+				if(!(c is MonoBehaviour) || c.destroyed || !activeInHierarchy) continue;
 				System.Reflection.MethodInfo m = Engine.FindMethod(c.GetType(), methodName, 1) ?? Engine.FindMethod(c.GetType(), methodName, 0);
 				if(m == null) continue;
 				received = true;
