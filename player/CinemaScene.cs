@@ -28,7 +28,7 @@ public static class CinemaScene {
 		Position(camPosMan, "playzoom", new Vector3(512, 384, -5));
 		cam.transform.position = camPosMan.transform.FindChild("start").position;
 
-		GameObject go = new GameObject("FenlatiaCinema");
+		GameObject go = new GameObject("Cinema");
 		go.SetActive(false);
 		go.AddComponent<XMLLoader>();
 		FenlatiaCinema cinema = go.AddComponent<FenlatiaCinema>();

@@ -110,7 +110,7 @@ public class CinemaTests : IDisposable {
 	}
 
 	static bool Loaded(){
-		return GameObject.Find("FenlatiaCinema") != null && GameObject.Find("loadingItem") == null;
+		return GameObject.Find("Cinema") != null && GameObject.Find("loadingItem") == null;
 	}
 
 	static void Tap(VideoItem tile){
