@@ -42,7 +42,6 @@ namespace UnityEngine {
 			}
 			return o;
 		}
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
 
 		static Object Read(string path){
 			string basePath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", path);

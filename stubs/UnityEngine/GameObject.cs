@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine: GameObject and Transform (hierarchy, activation, TRS math); nothing is drawn.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -24,7 +23,6 @@ namespace UnityEngine {
 
 		public Transform transform { get { return trans; } }
 		public string tag { get; set; }
-		public bool CompareTag(string t){ return tag == t; }
 
 		public bool activeSelf { get { return activeFlag; } }
 		public bool activeInHierarchy {
@@ -43,23 +41,11 @@ namespace UnityEngine {
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)Engine.AddComponent(this, typeof(T)); }
-		public Component AddComponent(Type type){ return Engine.AddComponent(this, type); }
 
 		public T GetComponent<T>() where T : Component {
 			foreach(Component c in components)
 				if(c is T && !c.destroyed) return (T)c;
 			return null;
-		}
-		public Component GetComponent(Type type){
-			foreach(Component c in components)
-				if(type.IsInstanceOfType(c) && !c.destroyed) return c;
-			return null;
-		}
-		public T[] GetComponents<T>() where T : Component {
-			List<T> found = new List<T>();
-			foreach(Component c in components)
-				if(c is T && !c.destroyed) found.Add((T)c);
-			return found.ToArray();
 		}
 
 		public T GetComponentInChildren<T>() where T : Component {
@@ -110,7 +96,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class Transform : Component, IEnumerable {
+	public class Transform : Component {
 		internal List<Transform> children = new List<Transform>();
 		Transform parentT;
 
@@ -145,7 +131,6 @@ namespace UnityEngine {
 		public Transform root { get { Transform t = this; while(t.parentT != null) t = t.parentT; return t; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index){ return children[index]; }
-		public IEnumerator GetEnumerator(){ return children.ToArray().GetEnumerator(); }
 
 		public Transform Find(string name){
 			Transform t = this;
@@ -186,7 +171,6 @@ namespace UnityEngine {
 			return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
 		}
 		public Vector3 TransformDirection(Vector3 d){ return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d){ return Quaternion.Inverse(rotation) * d; }
 
 		internal override void CopyFrom(Component source){
 			Transform s = (Transform)source;

@@ -5,7 +5,7 @@ namespace UnityEngine {
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, LeftControl = 306, Menu = 319, Mouse0 = 323 }
+	public enum KeyCode { None = 0, Escape = 27, LeftControl = 306 }
 
 	public struct Touch {
 		public int fingerId { get; internal set; }

@@ -8,7 +8,6 @@ namespace UnityEngine {
 		public Vector2(float x, float y){ this.x = x; this.y = y; }
 
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
-		public static Vector2 one { get { return new Vector2(1, 1); } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
 		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
@@ -33,21 +32,16 @@ namespace UnityEngine {
 	public struct Vector3 {
 		public float x, y, z;
 		public Vector3(float x, float y, float z){ this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y){ this.x = x; this.y = y; z = 0; }
 
 		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
 		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
 		public static Vector3 right { get { return new Vector3(1, 0, 0); } }
-		public static Vector3 left { get { return new Vector3(-1, 0, 0); } }
 		public static Vector3 up { get { return new Vector3(0, 1, 0); } }
-		public static Vector3 down { get { return new Vector3(0, -1, 0); } }
 		public static Vector3 forward { get { return new Vector3(0, 0, 1); } }
-		public static Vector3 back { get { return new Vector3(0, 0, -1); } }
 
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-		public void Normalize(){ this = normalized; }
 
 		public static float Distance(Vector3 a, Vector3 b){ return (a - b).magnitude; }
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t){ t = Mathf.Clamp01(t); return a + (b - a) * t; }
@@ -117,7 +111,6 @@ namespace UnityEngine {
 			Vector3 t = Vector3.Cross(u, v) * 2f;
 			return v + t * q.w + Vector3.Cross(u, t);
 		}
-		public override string ToString(){ return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
 
 	public struct Color {
@@ -126,21 +119,13 @@ namespace UnityEngine {
 		public Color(float r, float g, float b){ this.r = r; this.g = g; this.b = b; a = 1f; }
 
 		public static Color black { get { return new Color(0, 0, 0, 1); } }
-		public static Color white { get { return new Color(1, 1, 1, 1); } }
-		public static Color clear { get { return new Color(0, 0, 0, 0); } }
 
 		public static Color operator *(Color x, Color y){ return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
-		public static implicit operator Color32(Color c){
-			return new Color32(B(c.r), B(c.g), B(c.b), B(c.a));
-		}
-		static byte B(float f){ return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
-		public override string ToString(){ return string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
 
 	public struct Color32 {
 		public byte r, g, b, a;
 		public Color32(byte r, byte g, byte b, byte a){ this.r = r; this.g = g; this.b = b; this.a = a; }
-		public static implicit operator Color(Color32 c){ return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
 	}
 
 	public struct Bounds {
@@ -156,11 +141,6 @@ namespace UnityEngine {
 		}
 	}
 
-	public struct Rect {
-		public float x, y, width, height;
-		public Rect(float x, float y, float width, float height){ this.x = x; this.y = y; this.width = width; this.height = height; }
-	}
-
 	public struct Ray {
 		public Vector3 origin;
 		Vector3 dir;
@@ -173,7 +153,6 @@ namespace UnityEngine {
 		public Collider collider { get; internal set; }
 		public Vector3 point { get; internal set; }
 		public float distance { get; internal set; }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 
 	public struct Plane {
@@ -190,19 +169,14 @@ namespace UnityEngine {
 	}
 
 	public static class Mathf {
-		public const float PI = (float)Math.PI;
-		public const float Deg2Rad = PI / 180f;
-		public const float Rad2Deg = 180f / PI;
+		public const float Deg2Rad = (float)Math.PI / 180f;
 		public static float Abs(float f){ return Math.Abs(f); }
-		public static int Abs(int i){ return Math.Abs(i); }
 		public static float Min(float a, float b){ return a < b ? a : b; }
 		public static float Max(float a, float b){ return a > b ? a : b; }
 		public static int Min(int a, int b){ return a < b ? a : b; }
 		public static int Max(int a, int b){ return a > b ? a : b; }
 		public static float Clamp(float v, float lo, float hi){ return v < lo ? lo : v > hi ? hi : v; }
-		public static int Clamp(int v, int lo, int hi){ return v < lo ? lo : v > hi ? hi : v; }
 		public static float Clamp01(float v){ return Clamp(v, 0f, 1f); }
-		public static float Lerp(float a, float b, float t){ return a + (b - a) * Clamp01(t); }
 		public static float SmoothStep(float from, float to, float t){
 			t = Clamp01(t);
 			t = -2f * t * t * t + 3f * t * t;
@@ -210,20 +184,11 @@ namespace UnityEngine {
 		}
 		public static float Sin(float f){ return (float)Math.Sin(f); }
 		public static float Cos(float f){ return (float)Math.Cos(f); }
-		public static float Atan2(float y, float x){ return (float)Math.Atan2(y, x); }
-		public static float Sqrt(float f){ return (float)Math.Sqrt(f); }
-		public static float Pow(float f, float p){ return (float)Math.Pow(f, p); }
-		public static float Floor(float f){ return (float)Math.Floor(f); }
-		public static float Round(float f){ return (float)Math.Round(f); }
-		public static int FloorToInt(float f){ return (int)Math.Floor(f); }
-		public static int CeilToInt(float f){ return (int)Math.Ceiling(f); }
-		public static int RoundToInt(float f){ return (int)Math.Round(f); }
 		public static bool Approximately(float a, float b){ return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8); }
 	}
 
 	public static class Random {
 		static System.Random rng = new System.Random();
-		public static int seed { set { rng = new System.Random(value); } }
 		public static int Range(int min, int max){ return max <= min ? min : rng.Next(min, max); }
 		public static float Range(float min, float max){ return min + (float)rng.NextDouble() * (max - min); }
 		public static float value { get { return (float)rng.NextDouble(); } }

@@ -11,7 +11,6 @@ namespace UnityEngine {
 		public float orthographicSize { get; set; } = 5f;
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
@@ -60,7 +59,6 @@ namespace UnityEngine {
 			orthographicSize = c.orthographicSize;
 			fieldOfView = c.fieldOfView;
 			nearClipPlane = c.nearClipPlane;
-			farClipPlane = c.farClipPlane;
 		}
 	}
 

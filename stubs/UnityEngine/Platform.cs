@@ -78,12 +78,10 @@ namespace UnityEngine {
 			int v;
 			return Values.TryGetValue(key, out s) && int.TryParse(s, out v) ? v : defaultValue;
 		}
-		public static int GetInt(string key){ return GetInt(key, 0); }
 		public static string GetString(string key, string defaultValue){
 			string s;
 			return Values.TryGetValue(key, out s) ? s : defaultValue;
 		}
-		public static string GetString(string key){ return GetString(key, ""); }
 		public static void SetInt(string key, int value){ Set(key, value.ToString()); }
 		public static void SetString(string key, string value){ Set(key, value); }
 	}
@@ -98,7 +96,6 @@ namespace UnityEngine {
 		byte[] data = new byte[0];
 
 		public WWW(string url){
-			this.url = url;
 			System.Threading.Interlocked.Increment(ref inFlight);
 			Task.Run(async () => {
 				try {
@@ -125,7 +122,6 @@ namespace UnityEngine {
 			});
 		}
 
-		public string url { get; private set; }
 		public bool isDone { get { return done; } }
 		public float progress { get { return done ? 1f : Math.Min(loaded, 0.99f); } }
 		public string error { get { return done ? err : null; } }
