@@ -24,12 +24,12 @@ namespace UnityEngine {
 		// The frame that things done now belong to; between steps it is the last frame run.
 		internal static int CurrentFrame { get { return stepping ? Time.frameCount : Time.frameCount - 1; } }
 
-		class Finger { public Vector2 pos, last; public bool down, up, began; }
+		class Finger { public Vector2 pos, last; public bool down, up; }
 		static Dictionary<int, Finger> fingers = new Dictionary<int, Finger>();
 		static List<KeyCode> pendingKeys = new List<KeyCode>();
 		static GameObject mouseTarget;
 
-		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
 		// ---- host API
 
@@ -161,7 +161,7 @@ namespace UnityEngine {
 			foreach(int id in ids){
 				Finger f = fingers[id];
 				TouchPhase phase;
-				if(f.down){ phase = TouchPhase.Began; f.down = false; f.began = true; }
+				if(f.down){ phase = TouchPhase.Began; f.down = false; }
 				else if(f.up){ phase = TouchPhase.Ended; fingers.Remove(id); }
 				else phase = f.pos == f.last ? TouchPhase.Stationary : TouchPhase.Moved;
 				Input.current.Add(new Touch{ fingerId = id, position = f.pos, deltaPosition = f.pos - f.last, phase = phase });
@@ -194,7 +194,7 @@ namespace UnityEngine {
 
 		// The most-derived declaration of a method with that name and parameter count, private included.
 		internal static MethodInfo FindMethod(Type type, string name, int parameters){
-			string key = type.FullName + ":" + name + ":" + parameters;
+			var key = (type, name, parameters);
 			MethodInfo found;
 			if(methods.TryGetValue(key, out found)) return found;
 			for(Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
@@ -282,7 +282,7 @@ namespace UnityEngine {
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name){
 			if(!owner.gameObject.activeInHierarchy){
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
 			Coroutine co = new Coroutine{ owner = owner, routine = routine, methodName = name, frame = CurrentFrame };
@@ -343,13 +343,9 @@ namespace UnityEngine {
 
 		static void DestroyObject(GameObject go){
 			if(go.destroyed) return;
-			bool active = go.activeInHierarchy;
 			foreach(Transform ch in go.transform.children.ToArray()) DestroyObject(ch.gameObject);
-			foreach(Component c in go.components.ToArray()){
-				if(c is Transform) continue;
-				if(!active) StopCoroutinesOf(c);
-				DestroyComponent(c);
-			}
+			foreach(Component c in go.components.ToArray())
+				if(!(c is Transform)) DestroyComponent(c);
 			go.destroyed = true;
 			go.transform.destroyed = true;
 			if(go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
