@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 /// <summary>
@@ -52,7 +54,8 @@ public static class Player {
 
 	// Runs one command and the frames it needs; false on quit.
 	public static bool Command(string line){
-		string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		// A name with spaces is written in double quotes, e.g. tap "food 3".
+		string[] w = Regex.Matches(line, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
 		if(w.Length == 0)
 			return true;
 		switch(w[0]){
