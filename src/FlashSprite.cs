@@ -30,12 +30,6 @@ public class FlashSprite : FlashDisplayObject {
 		return mother;
 	}
 
-	public override void SetMother(FlashAnimationManager newmother)
-	{
-		mother = newmother;
-		mother.registerSprite(this);
-	}
-
 	public void putOnTop()
 	{
 		originalDepth = mother.getSpriteDepth(this);

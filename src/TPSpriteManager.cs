@@ -25,7 +25,6 @@ public class TPSpriteManager : MonoBehaviour
 
 	public class TPSpriteInfo
 	{
-		public string name;
 		public float x, y, width, height;
 	}
 
@@ -72,12 +71,11 @@ public class TPSpriteManager : MonoBehaviour
 		{
 			string[] f = lines[i].Trim().Split(' ');
 			TPSpriteInfo info = new TPSpriteInfo();
-			info.name = makeNameValid(f[0]);
 			info.x = float.Parse(f[1]);
 			info.y = float.Parse(f[2]);
 			info.width = float.Parse(f[3]);
 			info.height = float.Parse(f[4]);
-			atlas[info.name] = info;
+			atlas[makeNameValid(f[0])] = info;
 		}
 	}
 
