@@ -5,6 +5,11 @@ using Xunit;
 
 public class MakeFoodTests {
 
+	// The chosen food group is static and outlives a scene; each test starts with the burger.
+	public MakeFoodTests(){
+		FoodConfigurator.SetFoodSubset(0);
+	}
+
 	static GameShopInside Scene(){
 		return UnityEngine.Object.FindObjectOfType<GameShopInside>();
 	}
@@ -169,16 +174,12 @@ public class MakeFoodTests {
 	[Fact]
 	public void DeadEndPieceEndsTheOrderEarly(){
 		FoodConfigurator.SetFoodSubset(2);
-		try {
-			GameShopInside scene = Order();
-			Place(Piece(FoodConfigurator.minFrame + 1));
-			Assert.Equal(BuyingCharacter.eCharacterState.readyToOrder, scene.activeCharacters[0].state);
-			Place(Piece(FoodConfigurator.minFrame + 9));
-			Assert.Equal(2, scene.buildList.Count);
-			Assert.Equal(BuyingCharacter.eCharacterState.finished, scene.activeCharacters[0].state);
-			Assert.False(scene.menu.mayClick);
-		} finally {
-			FoodConfigurator.SetFoodSubset(0);
-		}
+		GameShopInside scene = Order();
+		Place(Piece(FoodConfigurator.minFrame + 1));
+		Assert.Equal(BuyingCharacter.eCharacterState.readyToOrder, scene.activeCharacters[0].state);
+		Place(Piece(FoodConfigurator.minFrame + 9));
+		Assert.Equal(2, scene.buildList.Count);
+		Assert.Equal(BuyingCharacter.eCharacterState.finished, scene.activeCharacters[0].state);
+		Assert.False(scene.menu.mayClick);
 	}
 }
