@@ -112,7 +112,17 @@ public static class Player {
 		GameObject go = GameObject.Find(name);
 		if(go == null)
 			throw new ArgumentException("no active object " + name);
-		return Engine.ScreenPointOf(go);
+		// Of several with that name (the cinema's tiles), the one nearest the screen's centre.
+		Vector2 centre = new Vector2(Screen.width / 2, Screen.height / 2);
+		Vector2 best = Engine.ScreenPointOf(go);
+		foreach(Transform t in UnityEngine.Object.FindObjectsOfType<Transform>()){
+			if(t.name != name)
+				continue;
+			Vector2 p = Engine.ScreenPointOf(t.gameObject);
+			if((p - centre).magnitude < (best - centre).magnitude)
+				best = p;
+		}
+		return best;
 	}
 }
 
