@@ -130,6 +130,9 @@ public static class Program {
 
 	public static void Main(string[] args){
 		Player.Start(args.Length > 0 ? args[0] : null);
+		// A second argument is the food subset that 020's food buttons would have chosen.
+		if(args.Length > 1)
+			FoodConfigurator.SetFoodSubset(int.Parse(args[1]));
 		Engine.Step();
 		Engine.Step();
 		string line;
