@@ -164,7 +164,7 @@ namespace UnityEngine {
 				if(f.down){ phase = TouchPhase.Began; f.down = false; }
 				else if(f.up){ phase = TouchPhase.Ended; fingers.Remove(id); }
 				else phase = f.pos == f.last ? TouchPhase.Stationary : TouchPhase.Moved;
-				Input.current.Add(new Touch{ fingerId = id, position = f.pos, deltaPosition = f.pos - f.last, phase = phase });
+				Input.current.Add(new Touch{ fingerId = id, position = f.pos, phase = phase });
 				f.last = f.pos;
 				if(id == 0) Input.mouse = f.pos;
 			}
@@ -206,22 +206,19 @@ namespace UnityEngine {
 
 		internal static void Message(MonoBehaviour mb, string name){
 			MethodInfo m = FindMethod(mb.GetType(), name, 0);
-			if(m != null) Invoke(mb, m, null);
+			if(m != null) Invoke(mb, m);
 		}
 
-		// Runs one callback; an exception is logged and ends only that callback. A callback returning IEnumerator runs as a coroutine.
-		internal static void Invoke(MonoBehaviour mb, MethodInfo m, object[] args){
-			object result;
-			try { result = m.Invoke(mb, args); }
-			catch(TargetInvocationException e){ Debug.LogException(e.InnerException); return; }
-			if(result is IEnumerator) StartCoroutine(mb, (IEnumerator)result, null);
+		// Runs one callback; an exception is logged and ends only that callback.
+		internal static void Invoke(MonoBehaviour mb, MethodInfo m){
+			try { m.Invoke(mb, null); }
+			catch(TargetInvocationException e){ Debug.LogException(e.InnerException); }
 		}
 
 		// ---- activation
 
 		internal static Component AddComponent(GameObject go, Type type){
 			Component c = Create(go, type);
-			c.OnAdded();
 			if(go.activeInHierarchy) Wake(c);
 			return c;
 		}
@@ -368,9 +365,7 @@ namespace UnityEngine {
 
 		internal static Object Instantiate(Object original){
 			if(original is Material) return new Material((Material)original){ name = original.name + "(Clone)" };
-			if(original is Mesh) return new Mesh((Mesh)original){ name = original.name + "(Clone)" };
-			GameObject srcRoot = original is Component ? ((Component)original).gameObject : original as GameObject;
-			if(srcRoot == null) throw new ArgumentException("Instantiate cannot clone " + original);
+			GameObject srcRoot = (GameObject)original;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>(new IdentityComparer());
 			GameObject root = CloneTree(srcRoot, map);
 			root.name = srcRoot.name + "(Clone)";
@@ -378,7 +373,7 @@ namespace UnityEngine {
 				if(kv.Key is MonoBehaviour) Serializer.CopyFields(kv.Key, kv.Value, kv.Key.GetType(), map);
 			root.activeFlag = srcRoot.activeFlag;
 			if(root.activeFlag) Activate(root);
-			return map[original];
+			return root;
 		}
 
 		static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map){

@@ -10,7 +10,6 @@ namespace UnityEngine {
 		internal bool dontDestroy;
 		Transform trans;
 
-		public GameObject() : this("New Game Object") {}
 		public GameObject(string name){
 			this.name = name;
 			tag = "Untagged";
@@ -68,28 +67,19 @@ namespace UnityEngine {
 		}
 
 		public static GameObject Find(string name){
-			string[] path = name.TrimStart('/').Split('/');
-			foreach(GameObject go in Engine.objects){
-				if(go.destroyed || go.name != path[path.Length - 1] || !go.activeInHierarchy) continue;
-				Transform t = go.trans;
-				int i = path.Length - 1;
-				while(i > 0 && t.parent != null && t.parent.name == path[i - 1]){ t = t.parent; i--; }
-				if(i == 0 && (!name.StartsWith("/") || t.parent == null)) return go;
-			}
+			foreach(GameObject go in Engine.objects)
+				if(!go.destroyed && go.name == name && go.activeInHierarchy) return go;
 			return null;
 		}
 
-		public void SendMessage(string methodName){ SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value){ SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options){ SendMessage(methodName, null, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options){
+		public void SendMessage(string methodName, SendMessageOptions options){
 			bool received = false;
 			foreach(Component c in components.ToArray()){
 				if(!(c is MonoBehaviour) || c.destroyed || !activeInHierarchy) continue;
-				System.Reflection.MethodInfo m = Engine.FindMethod(c.GetType(), methodName, 1) ?? Engine.FindMethod(c.GetType(), methodName, 0);
+				System.Reflection.MethodInfo m = Engine.FindMethod(c.GetType(), methodName, 0);
 				if(m == null) continue;
 				received = true;
-				Engine.Invoke((MonoBehaviour)c, m, m.GetParameters().Length == 1 ? new object[]{ value } : null);
+				Engine.Invoke((MonoBehaviour)c, m);
 			}
 			if(!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
@@ -132,18 +122,11 @@ namespace UnityEngine {
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index){ return children[index]; }
 
-		public Transform Find(string name){
-			Transform t = this;
-			foreach(string part in name.Split('/')){
-				Transform next = null;
-				foreach(Transform ch in t.children)
-					if(ch.name == part){ next = ch; break; }
-				if(next == null) return null;
-				t = next;
-			}
-			return t;
+		public Transform FindChild(string name){
+			foreach(Transform ch in children)
+				if(ch.name == name) return ch;
+			return null;
 		}
-		public Transform FindChild(string name){ return Find(name); }
 
 		public Vector3 position {
 			get { return parentT != null ? parentT.TransformPoint(localPosition) : localPosition; }

@@ -5,12 +5,11 @@ namespace UnityEngine {
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-	public enum KeyCode { None = 0, Escape = 27, LeftControl = 306 }
+	public enum KeyCode { Escape = 27 }
 
 	public struct Touch {
 		public int fingerId { get; internal set; }
 		public Vector2 position { get; internal set; }
-		public Vector2 deltaPosition { get; internal set; }
 		public TouchPhase phase { get; internal set; }
 	}
 
@@ -35,7 +34,7 @@ namespace UnityEngine {
 		public static bool GetMouseButton(int button){ TouchPhase? p = MousePhase(); return button == 0 && p != null && p != TouchPhase.Ended; }
 
 		public static bool GetButtonDown(string buttonName){
-			return buttonName == "Fire1" && (GetMouseButtonDown(0) || keysDown.Contains(KeyCode.LeftControl));
+			return buttonName == "Fire1" && GetMouseButtonDown(0);
 		}
 		public static bool GetKeyDown(KeyCode key){ return keysDown.Contains(key); }
 	}
@@ -44,7 +43,7 @@ namespace UnityEngine {
 		internal static double now;
 		public static float time { get { return (float)now; } }
 		public static float deltaTime { get { return Engine.FrameTime; } }
-		public static int frameCount { get; internal set; }
+		internal static int frameCount;
 	}
 
 	public static class Screen {

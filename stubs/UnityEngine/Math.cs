@@ -7,19 +7,13 @@ namespace UnityEngine {
 		public float x, y;
 		public Vector2(float x, float y){ this.x = x; this.y = y; }
 
-		public static Vector2 zero { get { return new Vector2(0, 0); } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
-		public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-		public static float Distance(Vector2 a, Vector2 b){ return (a - b).magnitude; }
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t){ t = Mathf.Clamp01(t); return a + (b - a) * t; }
 
 		public static Vector2 operator +(Vector2 a, Vector2 b){ return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b){ return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator -(Vector2 a){ return new Vector2(-a.x, -a.y); }
 		public static Vector2 operator *(Vector2 a, float d){ return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator *(float d, Vector2 a){ return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator /(Vector2 a, float d){ return new Vector2(a.x / d, a.y / d); }
 		public static bool operator ==(Vector2 a, Vector2 b){ return (a - b).sqrMagnitude < 1e-9f; }
 		public static bool operator !=(Vector2 a, Vector2 b){ return !(a == b); }
 		public static implicit operator Vector3(Vector2 v){ return new Vector3(v.x, v.y, 0); }
@@ -58,9 +52,7 @@ namespace UnityEngine {
 
 		public static Vector3 operator +(Vector3 a, Vector3 b){ return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
 		public static Vector3 operator -(Vector3 a, Vector3 b){ return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-		public static Vector3 operator -(Vector3 a){ return new Vector3(-a.x, -a.y, -a.z); }
 		public static Vector3 operator *(Vector3 a, float d){ return new Vector3(a.x * d, a.y * d, a.z * d); }
-		public static Vector3 operator *(float d, Vector3 a){ return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d){ return new Vector3(a.x / d, a.y / d, a.z / d); }
 		public static bool operator ==(Vector3 a, Vector3 b){ return (a - b).sqrMagnitude < 1e-9f; }
 		public static bool operator !=(Vector3 a, Vector3 b){ return !(a == b); }
@@ -116,7 +108,6 @@ namespace UnityEngine {
 	public struct Color {
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a){ this.r = r; this.g = g; this.b = b; this.a = a; }
-		public Color(float r, float g, float b){ this.r = r; this.g = g; this.b = b; a = 1f; }
 
 		public static Color black { get { return new Color(0, 0, 0, 1); } }
 
@@ -131,7 +122,7 @@ namespace UnityEngine {
 	public struct Bounds {
 		public Vector3 center, extents;
 		public Bounds(Vector3 center, Vector3 size){ this.center = center; extents = size * 0.5f; }
-		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
+		public Vector3 size { get { return extents * 2f; } }
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
 		public void Encapsulate(Vector3 p){
@@ -171,8 +162,6 @@ namespace UnityEngine {
 	public static class Mathf {
 		public const float Deg2Rad = (float)Math.PI / 180f;
 		public static float Abs(float f){ return Math.Abs(f); }
-		public static float Min(float a, float b){ return a < b ? a : b; }
-		public static float Max(float a, float b){ return a > b ? a : b; }
 		public static int Min(int a, int b){ return a < b ? a : b; }
 		public static int Max(int a, int b){ return a > b ? a : b; }
 		public static float Clamp(float v, float lo, float hi){ return v < lo ? lo : v > hi ? hi : v; }
@@ -190,7 +179,5 @@ namespace UnityEngine {
 	public static class Random {
 		static System.Random rng = new System.Random();
 		public static int Range(int min, int max){ return max <= min ? min : rng.Next(min, max); }
-		public static float Range(float min, float max){ return min + (float)rng.NextDouble() * (max - min); }
-		public static float value { get { return (float)rng.NextDouble(); } }
 	}
 }

@@ -29,7 +29,6 @@ namespace UnityEngine {
 		public override string ToString(){ return destroyed ? "null" : name + " (" + GetType().FullName + ")"; }
 
 		public static Object Instantiate(Object original){ return Engine.Instantiate(original); }
-		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Instantiate(original); }
 
 		public static void Destroy(Object obj){ if(obj) Engine.destroyQueue.Add(obj); }
 
@@ -65,16 +64,11 @@ namespace UnityEngine {
 		public Collider collider { get { return GetComponent<Collider>(); } }
 
 		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
-		public T GetComponentInChildren<T>() where T : Component { return go.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : Component { return go.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return go.GetComponentsInChildren<T>(includeInactive); }
 
-		public void SendMessage(string methodName){ go.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value){ go.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options){ go.SendMessage(methodName, options); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options){ go.SendMessage(methodName, value, options); }
 
-		internal virtual void OnAdded(){}
 		internal virtual void CopyFrom(Component source){}
 	}
 
@@ -142,7 +136,6 @@ namespace UnityEngine {
 
 	public class AsyncOperation : YieldInstruction {
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]

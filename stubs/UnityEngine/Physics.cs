@@ -25,7 +25,6 @@ namespace UnityEngine {
 				return null;
 			}
 		}
-		public static Camera main { get { return mainCamera; } }
 
 		internal override void OnEnabledInternal(){
 			enabledOrder.Remove(this);
@@ -63,25 +62,12 @@ namespace UnityEngine {
 	}
 
 	public class Collider : Component {
-		public bool enabled { get; set; } = true;
-
 		internal virtual bool Intersect(Ray ray, out float distance){ distance = 0; return false; }
-
-		internal override void CopyFrom(Component source){ enabled = ((Collider)source).enabled; }
 	}
 
 	public sealed class BoxCollider : Collider {
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
-
-		// Fits the mesh's bounds when added, as the editor does.
-		internal override void OnAdded(){
-			MeshFilter mf = GetComponent<MeshFilter>();
-			if(mf != null && mf.sharedMesh != null){
-				center = mf.sharedMesh.bounds.center;
-				size = mf.sharedMesh.bounds.size;
-			}
-		}
 
 		// Slab test in the box's local space; a ray starting inside the box does not hit it.
 		internal override bool Intersect(Ray ray, out float distance){
@@ -106,7 +92,6 @@ namespace UnityEngine {
 		}
 
 		internal override void CopyFrom(Component source){
-			base.CopyFrom(source);
 			BoxCollider b = (BoxCollider)source;
 			center = b.center;
 			size = b.size;
@@ -128,7 +113,7 @@ namespace UnityEngine {
 				foreach(Component c in go.components){
 					Collider col = c as Collider;
 					float dist;
-					if(col != null && !col.destroyed && col.enabled && col.Intersect(ray, out dist))
+					if(col != null && !col.destroyed && col.Intersect(ray, out dist))
 						hits.Add(new RaycastHit{ collider = col, distance = dist, point = ray.GetPoint(dist) });
 				}
 			}

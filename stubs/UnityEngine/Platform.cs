@@ -128,12 +128,7 @@ namespace UnityEngine {
 		public byte[] bytes { get { return done ? data : new byte[0]; } }
 		public string text { get { return done ? new UTF8Encoding(false).GetString(data) : ""; } }
 
-		public void LoadImageIntoTexture(Texture2D tex){
-			if(!tex.LoadImage(bytes)){
-				tex.width = 8;
-				tex.height = 8;
-			}
-		}
+		public void LoadImageIntoTexture(Texture2D tex){ tex.LoadImage(bytes); }
 	}
 
 	public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
