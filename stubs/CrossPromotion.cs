@@ -18,11 +18,9 @@ public class CrossPromotionController : MonoBehaviour {
 
 	public event Action<bool> OnCrossPromoActivated;
 
-	// Whether the promotion's entry point is showing.
-	public bool shown;
-
-	// True only while the user has the promotion open (a test sets it; nothing is drawn to tap);
-	// showing its entry point leaves taps to the game. A change raises OnCrossPromoActivated.
+	// True only while the user has the promotion open: nothing is drawn to open it, so only a
+	// caller's set makes it true; showing its entry point leaves taps to the game. A change raises
+	// OnCrossPromoActivated.
 	public bool IsActive {
 		get { return active; }
 		set {
@@ -42,12 +40,11 @@ public class CrossPromotionController : MonoBehaviour {
 		config = new ConfigParser(XDocument.Load(SettingsPath));
 	}
 
+	// The promotion's entry point: nothing is drawn.
 	public void Show(){
-		shown = true;
 	}
 
 	public void Hide(){
-		shown = false;
 	}
 
 	public bool UpdateSleepStatus(){
