@@ -18,7 +18,6 @@ namespace UnityEngine {
 		internal static List<string> pendingAdditive = new List<string>();
 		internal static string pendingLoad;
 		internal static int pendingLoadFrame;
-		internal static AsyncOperation pendingOp;
 		static bool stepping;
 
 		// The frame that things done now belong to; between steps it is the last frame run.
@@ -44,7 +43,6 @@ namespace UnityEngine {
 			destroyQueue.Clear();
 			pendingAdditive.Clear();
 			pendingLoad = null;
-			pendingOp = null;
 			stepping = false;
 			Scenes.Clear();
 			fingers.Clear();
@@ -136,11 +134,9 @@ namespace UnityEngine {
 					if(go.transform.parent == null && !go.dontDestroy) Object.Destroy(go);
 				ProcessDestroys();
 				string name = pendingLoad;
-				AsyncOperation op = pendingOp;
 				pendingLoad = null;
 				Build(name);
 				Application.loadedLevelName = name;
-				op.isDone = true;
 			}
 		}
 
@@ -303,12 +299,7 @@ namespace UnityEngine {
 		}
 
 		static bool Ready(Coroutine co){
-			object w = co.waitFor;
-			if(w is WaitForSeconds) return Time.now >= co.resumeAt - 1e-6;
-			if(w is WWW) return ((WWW)w).isDone;
-			if(w is AsyncOperation) return ((AsyncOperation)w).isDone;
-			if(w is Coroutine) return ((Coroutine)w).done;
-			return true;
+			return !(co.waitFor is WaitForSeconds) || Time.now >= co.resumeAt - 1e-6;
 		}
 
 		static void ResumeCoroutines(){

@@ -134,9 +134,7 @@ namespace UnityEngine {
 		internal double resumeAt;
 	}
 
-	public class AsyncOperation : YieldInstruction {
-		public bool isDone { get; internal set; }
-	}
+	public class AsyncOperation : YieldInstruction {}
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute {}

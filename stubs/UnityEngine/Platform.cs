@@ -18,14 +18,11 @@ namespace UnityEngine {
 		public static bool isLoadingLevel { get { return Engine.pendingLoad != null; } }
 
 		public static AsyncOperation LoadLevelAsync(string levelName){
-			AsyncOperation op = new AsyncOperation();
 			if(Engine.HasScene(levelName)){
 				Engine.pendingLoad = levelName;
 				Engine.pendingLoadFrame = Engine.CurrentFrame;
-				Engine.pendingOp = op;
 			}
-			else op.isDone = true;
-			return op;
+			return new AsyncOperation();
 		}
 
 		public static void LoadLevelAdditive(string levelName){
@@ -131,8 +128,8 @@ namespace UnityEngine {
 		public void LoadImageIntoTexture(Texture2D tex){ tex.LoadImage(bytes); }
 	}
 
-	public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-	public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+	public enum FullScreenMovieControlMode { CancelOnInput = 2 }
+	public enum FullScreenMovieScalingMode { AspectFit = 1, AspectFill = 2 }
 
 	public static class Handheld {
 		// Playback would block until the movie ends; here it only logs the file.
