@@ -56,10 +56,7 @@ namespace UnityEngine {
 			PlayerPrefs.Reset();
 			Time.now = 0;
 			Time.frameCount = 0;
-			Screen.width = 1024;
-			Screen.height = 768;
 			Application.loadedLevelName = "";
-			Application.isPlaying = true;
 			Handheld.lastMovie = null;
 		}
 

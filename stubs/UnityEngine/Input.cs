@@ -47,7 +47,7 @@ namespace UnityEngine {
 	}
 
 	public static class Screen {
-		public static int width { get; set; } = 1024;
-		public static int height { get; set; } = 768;
+		public static int width { get { return 1024; } }
+		public static int height { get { return 768; } }
 	}
 }

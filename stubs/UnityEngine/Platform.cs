@@ -12,9 +12,9 @@ namespace UnityEngine {
 		internal static string defaultDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "player-persistent");
 
 		public static string persistentDataPath { get; set; } = defaultDataPath;
-		public static bool isPlaying { get; set; } = true;
+		public static bool isPlaying { get { return true; } }
 		public static int targetFrameRate { get; set; } = -1;
-		public static string loadedLevelName { get; set; } = "";
+		public static string loadedLevelName { get; internal set; } = "";
 		public static bool isLoadingLevel { get { return Engine.pendingLoad != null; } }
 
 		public static AsyncOperation LoadLevelAsync(string levelName){
