@@ -142,6 +142,7 @@ public class CinemaTests : IDisposable {
 		RunUntil(Loaded);
 		Engine.Run(5);
 		VideoItem tile = Tiles()[0];
+		Assert.Same(tile.transform, tile.progressMeter.transform.parent);
 		Tap(tile);
 		int meter = 0;
 		RunUntil(() => {
@@ -195,7 +196,6 @@ public class CinemaTests : IDisposable {
 		Assert.Empty(Tiles());
 		Assert.Equal(1, (int)GameObject.Find("screenBG").GetComponent<FlashMovieClip>().curFrame);
 
-		Start();
 		File.WriteAllText(Saved("v1.mp4"), "video");
 		foreach(int n in new[] { 0, 1 }){
 			PlayerPrefs.SetString("VideoDLC" + n + "Video", "v" + (n + 1) + ".mp4");
@@ -203,6 +203,7 @@ public class CinemaTests : IDisposable {
 			PlayerPrefs.SetInt("VideoDLC" + n + "IsDownloaded", 1 - n);
 		}
 		PlayerPrefs.SetInt("VideoDLCnumVideos", 2);
+		Start();
 		RunUntil(Loaded);
 		Assert.Equal(new[] { "v1.mp4" }, Tiles().Select(t => t.lclFilename));
 		Assert.Equal(0, (int)GameObject.Find("screenBG").GetComponent<FlashMovieClip>().curFrame);
