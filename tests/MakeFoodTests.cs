@@ -36,17 +36,9 @@ public class MakeFoodTests {
 		return GameObject.Find("food " + (id - FoodConfigurator.minFrame));
 	}
 
-	// Drags a piece to the build place as the player's drag does, and lets it fly in.
+	// Drags a piece to the build place with the player's drag, and lets it fly in.
 	static void Place(GameObject piece){
-		Vector2 from = Engine.ScreenPointOf(piece);
-		Vector2 to = Engine.ScreenPointOf(GameObject.Find("BuildPlace"));
-		Engine.Press(0, from);
-		Engine.Step();
-		for(int i = 1; i <= 20; i++){
-			Engine.Move(0, Vector2.Lerp(from, to, i / 20f));
-			Engine.Step();
-		}
-		Engine.Release(0);
+		Player.Command("drag \"" + piece.name + "\" BuildPlace");
 		Engine.Run(1f);
 	}
 
