@@ -73,6 +73,21 @@ public class OutsideTests {
 	}
 
 	[Fact]
+	public void StartPlaysTheIntroOnceAndThenTheShopLoop(){
+		Boot(null);
+		Run("wait 2", "tap mc_btnStartAnim", "wait 1");
+		AudioSource music = GameObject.Find("MusicSauce").GetComponent<AudioSource>();
+		Assert.Equal("intro", music.clip.name);
+		Assert.True(music.isPlaying);
+		Assert.False(music.loop);
+
+		Run("wait 8");
+		Assert.Equal("shoploop", music.clip.name);
+		Assert.True(music.isPlaying);
+		Assert.True(music.loop);
+	}
+
+	[Fact]
 	public void BackArrowReturnsTheShopToItsSplashAndEscapeLeavesTheShutDownForTheCleanup(){
 		Boot(null);
 		Run("wait 2", "tap mc_btnStartAnim", "wait 5", "tap backarrow", "wait 1");
