@@ -308,7 +308,7 @@ namespace UnityEngine {
 			coroutines.RemoveAll(c => c.done);
 		}
 
-		static void StopCoroutinesOf(Component c){
+		internal static void StopCoroutinesOf(Component c){
 			foreach(Coroutine co in coroutines)
 				if(co.owner == (object)c) co.done = true;
 		}

@@ -109,10 +109,7 @@ namespace UnityEngine {
 			foreach(Coroutine c in Engine.coroutines)
 				if(c.owner == this && c.methodName == methodName) c.done = true;
 		}
-		public void StopAllCoroutines(){
-			foreach(Coroutine c in Engine.coroutines)
-				if(c.owner == this) c.done = true;
-		}
+		public void StopAllCoroutines(){ Engine.StopCoroutinesOf(this); }
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
