@@ -22,6 +22,8 @@ public class TPSpriteManager : MonoBehaviour
 	private Dictionary<string, TPSpriteInfo> atlas = new Dictionary<string, TPSpriteInfo>();
 	private Vector2 atlasSize = new Vector2(1, 1);
 	private List<TPSpriteWithTrans> queue = new List<TPSpriteWithTrans>();
+	// The two triangles of a quad, by its corner indices.
+	private static readonly int[] quadTriangles = { 0, 1, 2, 0, 2, 3 };
 
 	public class TPSpriteInfo
 	{
@@ -201,10 +203,9 @@ public class TPSpriteManager : MonoBehaviour
 				uvs[i * 4 + k] = quv[k];
 				cols[i * 4 + k] = c;
 			}
-			int[] qt = { 0, 1, 2, 0, 2, 3 };
 			for (int k = 0; k < 6; k++)
 			{
-				tris[i * 6 + k] = i * 4 + qt[k];
+				tris[i * 6 + k] = i * 4 + quadTriangles[k];
 			}
 		}
 		if (spritesAllocated != n)
