@@ -41,7 +41,7 @@ public static class CinemaScene {
 		Transform row = cinema.videoPreviewHolder.transform;
 		row.parent = fam.transform;
 		row.position = new Vector3(512, 384, 0);
-		cinema.loadingItem = Child(SceneKit.Clip(fam, "cinema_loading", "loadingItem", Vector3.zero), row, Vector3.zero);
+		cinema.loadingItem = SceneKit.Child(SceneKit.Clip(fam, "cinema_loading", "loadingItem", Vector3.zero), row, Vector3.zero);
 
 		GameObject tile = new GameObject("videoItem");
 		tile.transform.parent = row;
@@ -49,21 +49,15 @@ public static class CinemaScene {
 		BoxCollider box = tile.AddComponent<BoxCollider>();
 		box.size = new Vector3(640, 400, 10);
 		VideoItem item = tile.AddComponent<VideoItem>();
-		item.videoButton = Child(SceneKit.Clip(fam, "cinema_videobutton", "videoButton", Vector3.zero), tile.transform, new Vector3(0, 0, -2));
-		item.progressMeter = Child(SceneKit.Clip(fam, "cinema_progressmeter", "progressMeter", Vector3.zero), tile.transform, new Vector3(0, -150, -2));
-		GameObject plane = Child(new GameObject("previewplane").transform, tile.transform, new Vector3(0, 0, -1)).gameObject;
+		item.videoButton = SceneKit.Child(SceneKit.Clip(fam, "cinema_videobutton", "videoButton", Vector3.zero), tile.transform, new Vector3(0, 0, -2));
+		item.progressMeter = SceneKit.Child(SceneKit.Clip(fam, "cinema_progressmeter", "progressMeter", Vector3.zero), tile.transform, new Vector3(0, -150, -2));
+		GameObject plane = SceneKit.Child(new GameObject("previewplane").transform, tile.transform, new Vector3(0, 0, -1)).gameObject;
 		plane.AddComponent<MeshFilter>();
 		item.previewplane = plane.AddComponent<MeshRenderer>();
 		item.previewplane.sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
 		cinema.videoItem = item;
 
 		go.SetActive(true);
-	}
-
-	static T Child<T>(T c, Transform parent, Vector3 localPosition) where T : Component {
-		c.transform.parent = parent;
-		c.transform.localPosition = localPosition;
-		return c;
 	}
 
 	static void Position(CameraPositionManager camPosMan, string name, Vector3 position){

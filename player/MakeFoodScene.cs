@@ -39,15 +39,10 @@ public static class MakeFoodScene {
 			scene.windows[i] = SceneKit.Clip(fam, "inside_window", "Window" + i, new Vector3(200 + 312 * i, 620, 10), true).gameObject.AddComponent<AnimationOnTouch>();
 
 		scene.speechBubble = SceneKit.Clip(fam, "inside_speechbubble", "SpeechBubble", new Vector3(780, 540, -5));
-		FoodConfigurator order = new GameObject("SpeechBubbleFood").AddComponent<FoodConfigurator>();
-		order.transform.parent = scene.speechBubble.transform;
-		order.transform.localPosition = new Vector3(0, -30, -1);
+		FoodConfigurator order = SceneKit.Child(new GameObject("SpeechBubbleFood").AddComponent<FoodConfigurator>(), scene.speechBubble.transform, new Vector3(0, -30, -1));
 		order.layers = new FlashMovieClip[3];
-		for(int i = 0; i < 3; i++){
-			order.layers[i] = SceneKit.Clip(fam, "inside_food", "OrderLayer" + i, Vector3.zero);
-			order.layers[i].transform.parent = order.transform;
-			order.layers[i].transform.localPosition = new Vector3(0, 25 * i, -i);
-		}
+		for(int i = 0; i < 3; i++)
+			order.layers[i] = SceneKit.Child(SceneKit.Clip(fam, "inside_food", "OrderLayer" + i, Vector3.zero), order.transform, new Vector3(0, 25 * i, -i));
 		scene.speechBubbleFood = order;
 
 		scene.menu = BuildMenu(fam);
@@ -80,12 +75,8 @@ public static class MakeFoodScene {
 		menu.trayShadows = new FlashMovieClip[slots];
 		for(int i = 0; i < slots; i++){
 			Vector3 local = new Vector3(-200 + 100 * (i % 5), -110 * (i / 5), -2);
-			menu.possiblePositions[i] = new GameObject("Slot" + i).transform;
-			menu.possiblePositions[i].parent = menu.tray.transform;
-			menu.possiblePositions[i].localPosition = local;
-			menu.trayShadows[i] = SceneKit.Clip(fam, "inside_food", "TrayShadow" + i, Vector3.zero);
-			menu.trayShadows[i].transform.parent = menu.tray.transform;
-			menu.trayShadows[i].transform.localPosition = local + new Vector3(6, -6, 1);
+			menu.possiblePositions[i] = SceneKit.Child(new GameObject("Slot" + i).transform, menu.tray.transform, local);
+			menu.trayShadows[i] = SceneKit.Child(SceneKit.Clip(fam, "inside_food", "TrayShadow" + i, Vector3.zero), menu.tray.transform, local + new Vector3(6, -6, 1));
 		}
 		menu.buildPlace = new GameObject("BuildPlace").transform;
 		menu.buildPlace.position = new Vector3(1000, 200, -3);
@@ -97,9 +88,7 @@ public static class MakeFoodScene {
 	static void BuildCharacter(string name){
 		FlashAnimationManager fam = SceneKit.Manager("FlashAnimation_040_Counter_" + name + "_animation");
 		FlashMovieClip clip = SceneKit.Clip(fam, "inside_customer", name, new Vector3(900, 230, 0));
-		Transform hand = new GameObject("spr_refAllFood").transform;
-		hand.parent = clip.transform;
-		hand.localPosition = new Vector3(-40, 60, -1);
+		SceneKit.Child(new GameObject("spr_refAllFood").transform, clip.transform, new Vector3(-40, 60, -1));
 		BuyingCharacter bc = clip.gameObject.AddComponent<BuyingCharacter>();
 		bc.slots = new Vector3[] { Vector3.zero, new Vector3(300, 230, 0), new Vector3(450, 230, 0), new Vector3(600, 230, 0) };
 	}

@@ -29,4 +29,11 @@ public static class SceneKit {
 			fmc.createBoxCollider();
 		return fmc;
 	}
+
+	// Puts c under parent at the given local position.
+	public static T Child<T>(T c, Transform parent, Vector3 localPosition) where T : Component {
+		c.transform.parent = parent;
+		c.transform.localPosition = localPosition;
+		return c;
+	}
 }
