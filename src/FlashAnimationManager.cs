@@ -266,8 +266,7 @@ public class FlashAnimationManager : TPSpriteManager
         TPSpriteManager.TPSpriteWithTrans tpspt = putSpriteInList(fs.sprite, masterTrans, null);
 
         tpspt.tint = fs.GetTint();
-        // Divides by 256, so full tint alpha 255 gives about 0.996 rather than 1.
-        tpspt.masterAlpha = tpspt.tint.a / 256.0f;
+        tpspt.masterAlpha = tpspt.tint.a / 255.0f;
     }
 
     public void refreshSpecificMesh(FlashMovieClip fm)
@@ -1135,9 +1134,7 @@ public class FlashAnimationManager : TPSpriteManager
 
                             Vector2 scalerel = fd.transform.lossyScale;
                             scalerel.x = scalerel.x * (1.0f / wrtTransform.lossyScale.x);
-                            // Both axes are divided by the parent's x scale, so a non-uniform
-                            // parent scale distorts the child's y.
-                            scalerel.y = scalerel.y * (1.0f / wrtTransform.lossyScale.x);
+                            scalerel.y = scalerel.y * (1.0f / wrtTransform.lossyScale.y);
                             float[] subseqtransform = TPSpriteManager.createTransformMatrix(position_chdlcl_wrt_parentdoc, rotrel, scalerel, new Vector2());
 
 
@@ -1288,10 +1285,8 @@ public class FlashAnimationManager : TPSpriteManager
 
         Color32 multiplyColors(Color32 a, Color32 b)
         {
-            // Components are divided by 256 but scaled back by 255, so white times white gives 253
-            // rather than 255.
-            Color ca = new Color(((float)a.r) / 256, ((float)a.g) / 256, ((float)a.b) / 256, ((float)a.a) / 256);
-            Color cb = new Color(((float)b.r) / 256, ((float)b.g) / 256, ((float)b.b) / 256, ((float)b.a) / 256);
+            Color ca = new Color(((float)a.r) / 255, ((float)a.g) / 255, ((float)a.b) / 255, ((float)a.a) / 255);
+            Color cb = new Color(((float)b.r) / 255, ((float)b.g) / 255, ((float)b.b) / 255, ((float)b.a) / 255);
             Color cc = ca * cb;
             return new Color32((byte)(cc.r * 255), (byte)(cc.g * 255), (byte)(cc.b * 255), (byte)(cc.a * 255));
         }

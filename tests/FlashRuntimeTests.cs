@@ -163,5 +163,12 @@ public class FlashRuntimeTests {
 		clip.gotoAndStop(5);
 		Frames(1);
 		Assert.Equal(new Vector3(100, 100, 0), clip.getBounds().size);
+
+		// A clip included in its parent's mesh keeps its own size there, whatever the parent's scale.
+		FlashMovieClip dot = SceneKit.Child(clip.mother.createMovieClip("dot"), clip.transform, new Vector3(100, 50, 0));
+		dot.meshGeneration = FlashDisplayObject.eMeshGenerationType.includeInParent;
+		clip.transform.localScale = new Vector3(1, 2, 1);
+		Frames(1);
+		Assert.Equal(new Vector3(175, 125, 0), clip.getBounds().size);
 	}
 }
