@@ -54,6 +54,8 @@ public class GameShopOutside : GameBase {
 		// presses start only one reset.
 		if (isGoingPrev == false) {
 			hintPF.Stop ();
+			// The step sequences of this run end here, so none goes on under the splash.
+			StopAllCoroutines ();
 			StartCoroutine ("ReturnToSplash");
 		}
 	}
@@ -144,6 +146,10 @@ public class GameShopOutside : GameBase {
 		// This overrides the "lukket" frame set a few lines above, so the front sign ends on
 		// "closed".
 		mcSignInFrontOfShop.gotoAndStop ("closed");
+		// the hint starts at the parasol again
+		mcParasol.GetComponent<Hintable>().IsActive = true;
+		mcDoor.GetComponent<Hintable>().IsActive = false;
+		mcDelivery.GetComponent<Hintable>().IsActive = false;
 
 		// reset state
 		state = eShopOutsideState.splash;
@@ -381,11 +387,15 @@ public class GameShopOutside : GameBase {
 						if(rhh.collider.gameObject.name ==  "mc_btnStartAnim"){
 							// The start tap works only after Main's fade-in is done. Earlier taps
 							// are ignored.
-							if(Main.main.state == Main.eFenlatiaGameState.splash)
-								StartCoroutine("StartGame");						
+							if(Main.main.state == Main.eFenlatiaGameState.splash){
+								// A tap while the splash fades out starts it again, not a second time.
+								StopCoroutine("StartGame");
+								StartCoroutine("StartGame");
+							}
 						}
 						else if(rhh.collider.gameObject == TVButton.gameObject){
-							StartCoroutine (GotoCinema ());
+							StopCoroutine ("GotoCinema");
+							StartCoroutine ("GotoCinema");
 						}
 						break;
 

@@ -97,6 +97,10 @@ public class OutsideTests {
 		Assert.Equal("nat", Clip("Sky").currentLabel);
 		Run("tap mc_btnStartAnim", "wait 1");
 		Assert.Equal("fadeout", Clip("Splash").currentLabel);
+		// Back while a food button's sequence runs: that sequence ends with the reset.
+		Run("wait 5", "tap FoodButton0", "wait 0.3", "tap backarrow", "wait 3", "tap Parasol");
+		Assert.Equal("in", Clip("Splash").currentLabel);
+		Assert.Equal("lukket", Clip("Parasol").currentLabel);
 
 		Boot("060_shutDown", "050_cleanupInsideShop");
 		Run("wait 2", "key Escape", "wait 1");
