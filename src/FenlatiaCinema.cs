@@ -141,8 +141,7 @@ public class FenlatiaCinema : MonoBehaviour {
 			yield return null;
 		}
 
-		// Only a failed catalogue request falls back to offline; the per-category requests below
-		// are not checked for errors.
+		// A failed catalogue request, or a failed per-category request below, falls back to offline.
 		if ( wwwload.error != null)
 		{
 			Debug.Log("configuration load error "+wwwload.error);
@@ -166,6 +165,12 @@ public class FenlatiaCinema : MonoBehaviour {
 			wwwload = new WWW(videoListUrl);
 			while(!wwwload.isDone)
 				yield return null;
+			if ( wwwload.error != null)
+			{
+				Debug.Log("configuration load error "+wwwload.error);
+				StartCoroutine(LoaderSequenceOffline());
+				yield break;
+			}
 			Debug.Log("Got the listdata: "+vidCat["HeaderText"]+" "+wwwload.text);
 			
 			var vidlistdata = (Dictionary<string, object> )Json.Deserialize(wwwload.text);
@@ -193,7 +198,7 @@ public class FenlatiaCinema : MonoBehaviour {
 			bool retry = true;
 			int retrycount = 0;
 			// Up to 10 attempts per item. A 40 s timeout or a reply with no preview URL triggers a
-			// retry; a loader error stops at once.
+			// retry; a loader error stops at once, and a 10th failed attempt marks the item failed.
 			while(retry && retrycount <10)
 			{
 				retry = false;
@@ -213,6 +218,7 @@ public class FenlatiaCinema : MonoBehaviour {
 					{
 						Debug.Log("TIMEOUT... retry");
 						retry = true;
+						isLoadingVideoInfoError = retrycount>=10;
 						break;
 					}
 				}

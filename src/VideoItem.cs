@@ -92,11 +92,11 @@ public class VideoItem : Touchable {
 				yield return null;
 			}
 			
-			// An error is only logged; the failed response is still loaded into the texture and
-			// written to the preview cache.
+			// A failed response is neither shown nor cached, so the next start asks for it again.
 			if (!string.IsNullOrEmpty(www.error))
 			{
 				Debug.LogError("------------ VideoItem  on error occurred> "+ www.error);
+				yield break;
 			}
 			
 			Texture2D newTex = new Texture2D(4,4, TextureFormat.PVRTC_RGBA4, false);
@@ -285,7 +285,7 @@ public class VideoItem : Touchable {
 				Debug.LogError("Error downloading movie "+videoUrl);
 				StartCoroutine(ReturnToUnknownState());
 			}
-			
+			dataStream.Dispose();
 			
 		}
 		else

@@ -28,7 +28,7 @@ public class CinemaTests : IDisposable {
 	}
 
 	// The content server: a catalogue whose first video is in one category and the rest in
-	// another. "nopreview" has no preview URL in its XML; "broken" has no video file.
+	// another. "nopreview" has no preview URL in its XML; "broken" has no preview or video file.
 	void Serve(params string[] ids){
 		string cats = "";
 		for(int c = 0; c < 2; c++){
@@ -40,9 +40,10 @@ public class CinemaTests : IDisposable {
 		foreach(string id in ids){
 			string preview = id == "nopreview" ? "" : "<preview>" + url + "previews/" + id + ".png</preview>";
 			files["/video.xml/" + id] = Encoding.UTF8.GetBytes("<video>" + preview + "<format name=\"Mp4\" quality=\"High\">" + url + "videos/" + id + ".mp4</format></video>");
+			if(id == "broken")
+				continue;
 			files["/previews/" + id + ".png"] = Encoding.UTF8.GetBytes("png " + id);
-			if(id != "broken")
-				files["/videos/" + id + ".mp4"] = Enumerable.Repeat((byte)id.Length, 20000).ToArray();
+			files["/videos/" + id + ".mp4"] = Enumerable.Repeat((byte)id.Length, 20000).ToArray();
 		}
 		http = new HttpListener();
 		http.Prefixes.Add(url);
@@ -207,6 +208,13 @@ public class CinemaTests : IDisposable {
 		RunUntil(Loaded);
 		Assert.Equal(new[] { "v1.mp4" }, Tiles().Select(t => t.lclFilename));
 		Assert.Equal(0, (int)GameObject.Find("screenBG").GetComponent<FlashMovieClip>().curFrame);
+
+		// A category list that fails online falls back to the same offline list.
+		Serve("v1", "v2");
+		files.Remove("/lists/1.json");
+		Start();
+		RunUntil(Loaded);
+		Assert.Null(Tiles().Single().videoInfo);
 	}
 
 	[Fact]
@@ -234,6 +242,8 @@ public class CinemaTests : IDisposable {
 		Start();
 		RunUntil(Loaded);
 		Engine.Run(5);
+		Assert.True(hits.ContainsKey("/previews/broken.png"));
+		Assert.False(File.Exists(Saved("broken.png")));
 		VideoItem tile = Tiles()[0];
 		Tap(tile);
 		RunUntil(() => (int)tile.videoButton.curFrame == 3);

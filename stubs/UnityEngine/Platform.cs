@@ -84,7 +84,7 @@ namespace UnityEngine {
 	}
 
 	// The request runs in the background from the constructor on; callers poll isDone each frame.
-	public sealed class WWW {
+	public sealed class WWW : IDisposable {
 		static readonly HttpClient client = new HttpClient();
 		internal static int inFlight;
 		volatile bool done;
@@ -126,6 +126,8 @@ namespace UnityEngine {
 		public string text { get { return done ? new UTF8Encoding(false).GetString(data) : ""; } }
 
 		public void LoadImageIntoTexture(Texture2D tex){ tex.LoadImage(bytes); }
+		// Lets go of the downloaded data.
+		public void Dispose(){ data = new byte[0]; }
 	}
 
 	public enum FullScreenMovieControlMode { CancelOnInput = 2 }
