@@ -210,8 +210,8 @@ public class GameShopInside : GameBase
 					nicestPosition = c.destinationPosition;
 			}
 
-			// Only the first customer in list order that is idle, walking or ready is handled each
-			// frame, so customers advance one at a time.
+			// The first idle or walking customer in list order ends the pass. A ready one does not,
+			// so while it orders the next idle one walks up to the slot behind it.
 			foreach (BuyingCharacter c in activeCharacters)
 			{
 				if (c.state == BuyingCharacter.eCharacterState.semi || (c.state == BuyingCharacter.eCharacterState.idle))

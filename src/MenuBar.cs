@@ -493,6 +493,7 @@ public class MenuBar : MonoBehaviour
 			{
 				if (j >= nbItemsInGroup) break;
 				if (j >= activeFoodsFmcList.Count) break;
+				if (j >= trayShadows.Length) break;
 				FlashMovieClip ffood = this.activeFoodsFmcList[j];
 				FlashMovieClip sshad = this.trayShadows[j];
 				sshad.gotoAndStop((int)ffood.curFrame);
