@@ -64,8 +64,6 @@ public class GameShopOutside : GameBase {
 	private IEnumerator ReturnToSplash(){
 		StopSceneMusic ();
 		isGoingPrev = true;
-		// if intro is playing, stop playing it
-		StopCoroutine ("IntroductionSequence");
 
 		Main.main.ShowLoader ();
 		// The pause lets the loader's close animation cover the screen before the scene is reset
