@@ -15,7 +15,7 @@ public class FlashDisplayObject : MonoBehaviour {
 	public eMeshGenerationType meshGeneration = eMeshGenerationType.ownMesh;
 
 
-	#region varibales
+	#region variables
 
 	public string instanceName;
 	public int depth;

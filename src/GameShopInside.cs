@@ -81,10 +81,9 @@ public class GameShopInside : GameBase
 	void Awake()
 	{
 		base.Awake();
-		Main mainINS = Main.main;
-		if (mainINS != null)
+		if (Main.main != null)
 		{
-			mainINS.curGameScene = this;
+			Main.main.curGameScene = this;
 		}
 	}
 
@@ -155,13 +154,13 @@ public class GameShopInside : GameBase
 			float f = 50f;
 			foreach (BuyingCharacter c in activeCharacters)
 			{
-				FlashMovieClip sgoo = c.GetComponent<FlashMovieClip>();
-				sgoo.gotoAndStop(0);
-				Vector3 offscp = sgoo.mother.transform.position;
-				offscp.z = f;
+				FlashMovieClip clip = c.GetComponent<FlashMovieClip>();
+				clip.gotoAndStop(0);
+				Vector3 offscreen = clip.mother.transform.position;
+				offscreen.z = f;
 				f += 10;
-				offscp.x += 180;
-				sgoo.mother.transform.position = offscp;
+				offscreen.x += 180;
+				clip.mother.transform.position = offscreen;
 			}
 
 
@@ -176,19 +175,19 @@ public class GameShopInside : GameBase
 				Main.main.BackArrowShow();
 
 			// check if all windows have been touched
-			bool AreClickedAtTheirStart = true;
+			bool allWindowsTouched = true;
 
 			foreach (AnimationOnTouch t in windows)
 			{
 				if (!t.touched)
 				{
-					AreClickedAtTheirStart = false;
+					allWindowsTouched = false;
 					break;
 				}
 			}
 			
 
-			if (AreClickedAtTheirStart)
+			if (allWindowsTouched)
 			{
 				state = eGameState.charactersApproaching;
 				StartSceneMusic();
@@ -354,12 +353,12 @@ public class GameShopInside : GameBase
 		if (!mayUndo)
 			return;
 
-		FlashMovieClip nos = buildList[buildList.Count - 1];
+		FlashMovieClip top = buildList[buildList.Count - 1];
 		buildList.RemoveAt(buildList.Count - 1);
 
 		// move it up and out of scene...
-		Vector3 topmost = nos.transform.position + new Vector3(0, 1000, 0);
-		iTween.MoveTo(nos.gameObject, iTween.Hash("position", topmost, "time", .6f));
+		Vector3 topmost = top.transform.position + new Vector3(0, 1000, 0);
+		iTween.MoveTo(top.gameObject, iTween.Hash("position", topmost, "time", .6f));
 
 		// Step count and buildList length move together, so the menu subset shown in prepareRound
 		// matches the stack height.
@@ -375,7 +374,7 @@ public class GameShopInside : GameBase
 		}
 		else
 		{
-			// reset the buildubg locations
+			// reset the building locations
 			buildParent = buildRoot;
 			buildLocation = buildParent.position;
 
@@ -389,9 +388,9 @@ public class GameShopInside : GameBase
 	BuyingCharacter FindCharacter(string basename)
 	{
 		print("FindCharacter Character " + basename);
-		GameObject bookmark = GameObject.Find("FlashAnimation_040_Counter_" + basename + "_animation");
-		print("Attempt at finding it: " + "FlashAnimation_040_Counter_" + basename + "_animation" + "   " + bookmark);
-		BuyingCharacter bc = (BuyingCharacter) bookmark.GetComponentInChildren<BuyingCharacter>();
+		GameObject characterRoot = GameObject.Find("FlashAnimation_040_Counter_" + basename + "_animation");
+		print("Attempt at finding it: " + "FlashAnimation_040_Counter_" + basename + "_animation" + "   " + characterRoot);
+		BuyingCharacter bc = characterRoot.GetComponentInChildren<BuyingCharacter>();
 		print("bc found and return: " + bc);
 		return bc;
 	}
@@ -433,10 +432,10 @@ public class GameShopInside : GameBase
 		// piece's height at 0.6 scale.
 		float lowY = buildList[0].transform.position.y;
 		float topY = buildList[buildList.Count - 1].transform.position.y;
-		float heigth = Mathf.Abs(topY - lowY);
+		float height = Mathf.Abs(topY - lowY);
 		float ySize = buildList[buildList.Count - 1].getBounds().size.y;
-		heigth += ySize * orgScl * .99f;
-		print(" heigth: " + heigth);
+		height += ySize * orgScl * .99f;
+		print(" heigth: " + height);
 
 
 		float basePos = 150;
@@ -445,10 +444,10 @@ public class GameShopInside : GameBase
 
 		// Tall stacks are lowered and shrunk: a height of 210 gives yOffset 50 and scaleMultiplier
 		// 1 - 100 * 0.00087 = 0.913, so the final scale is 0.71 * 0.913 ≈ 0.648.
-		if (heigth > 110)
+		if (height > 110)
 		{
-			yOffset = (heigth - 110) * 0.5f;
-			scaleMultiplier = 1f - (heigth - 110) * 0.00087f;
+			yOffset = (height - 110) * 0.5f;
+			scaleMultiplier = 1f - (height - 110) * 0.00087f;
 		}
 
 		print("yOffset        : " + yOffset);
@@ -483,8 +482,8 @@ public class GameShopInside : GameBase
 
 		// Confetti plays only when the built stack matches the ordered food; a wrong stack is
 		// still handed over.
-		bool act = speechBubbleFood.IsFoodTheSame(buildList);
-		confettiChild.gameObject.SetActive(act);
+		bool isSameFood = speechBubbleFood.IsFoodTheSame(buildList);
+		confettiChild.gameObject.SetActive(isSameFood);
 
 		sndFanfare.Play();
 		sndCheer.PlayDelayed(0.2f);
@@ -571,7 +570,7 @@ public class GameShopInside : GameBase
 		// generate all the subpieces for this item
 		replica.generateCompleteSubhiearcy();
 
-		// look up the pieve prior to the current
+		// look up the piece prior to the current
 		FlashMovieClip previousBrick = null;
 		if (buildList.Count > 0)
 			previousBrick = buildList[buildList.Count - 1];

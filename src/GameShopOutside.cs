@@ -360,8 +360,8 @@ public class GameShopOutside : GameBase {
 		{
 			if (Utils.GetInputPointDown(i))
 			{
-				Vector2 pp = Utils.GetInputPoint(i);
-				Ray aimray = Camera.mainCamera.ScreenPointToRay(pp);
+				Vector2 point = Utils.GetInputPoint(i);
+				Ray aimray = Camera.mainCamera.ScreenPointToRay(point);
 
 				// While the cross promotion is showing, the whole Update returns and no tap
 				// reaches the scene.
@@ -370,19 +370,19 @@ public class GameShopOutside : GameBase {
 					return;
 				}
 
-				// check if we hit anytihng
+				// check if we hit anything
 				RaycastHit[] hits = Physics.RaycastAll(aimray);
 				// Every collider under the point is handled. A sequence that sets the state to
 				// busy stops the remaining hits from matching within the same loop.
-				foreach(RaycastHit rhh in hits){
+				foreach(RaycastHit hit in hits){
 
-					print ("HIT PRESS: " + rhh.collider.name );
+					print ("HIT PRESS: " + hit.collider.name );
 
 					switch(state)
 					{
 
 					case eShopOutsideState.splash:
-						if(rhh.collider.gameObject.name ==  "mc_btnStartAnim"){
+						if(hit.collider.gameObject.name ==  "mc_btnStartAnim"){
 							// The start tap works only after Main's fade-in is done. Earlier taps
 							// are ignored.
 							if(Main.main.state == Main.eFenlatiaGameState.splash){
@@ -391,22 +391,22 @@ public class GameShopOutside : GameBase {
 								StartCoroutine("StartGame");
 							}
 						}
-						else if(rhh.collider.gameObject == TVButton.gameObject){
+						else if(hit.collider.gameObject == TVButton.gameObject){
 							StopCoroutine ("GotoCinema");
 							StartCoroutine ("GotoCinema");
 						}
 						break;
 
 					case eShopOutsideState.pressbtn:
-						if(rhh.collider.gameObject == mcFoodButtons[0].gameObject){
+						if(hit.collider.gameObject == mcFoodButtons[0].gameObject){
 							// Button index and food subset do not match for buttons 1 and 2:
 							// button 1 selects subset 2 and button 2 selects subset 1.
 							FoodConfigurator.SetFoodSubset (0);
 							StartCoroutine(PressCakeIceBurgerButtonSequence(mcFoodButtons[0]));
-						}else if(rhh.collider.gameObject == mcFoodButtons[1].gameObject){
+						}else if(hit.collider.gameObject == mcFoodButtons[1].gameObject){
 							FoodConfigurator.SetFoodSubset (2);
 							StartCoroutine(PressCakeIceBurgerButtonSequence(mcFoodButtons[1]));
-						}else if(rhh.collider.gameObject == mcFoodButtons[2].gameObject){
+						}else if(hit.collider.gameObject == mcFoodButtons[2].gameObject){
 							FoodConfigurator.SetFoodSubset (1);
 							StartCoroutine(PressCakeIceBurgerButtonSequence(mcFoodButtons[2]));
 						}
@@ -414,7 +414,7 @@ public class GameShopOutside : GameBase {
 
 					case eShopOutsideState.pressparasol:
 						
-						if(rhh.collider.gameObject == mcParasol.gameObject){
+						if(hit.collider.gameObject == mcParasol.gameObject){
 							// The state changes at once, not in a coroutine, so a second hit in
 							// the same frame cannot open the parasol twice.
 							state = eShopOutsideState.pressshopdoor;
@@ -427,7 +427,7 @@ public class GameShopOutside : GameBase {
 						}
 						break;
 					case eShopOutsideState.pressshopdoor:
-						if(rhh.collider.gameObject == mcDoor.gameObject){
+						if(hit.collider.gameObject == mcDoor.gameObject){
 							StartCoroutine("OpenDoorAndShopSequence");
 							mcDoor.GetComponent<Hintable>().IsActive=false;
 							mcDelivery.GetComponent<Hintable>().IsActive=true;
@@ -435,7 +435,7 @@ public class GameShopOutside : GameBase {
 						}
 						break;
 					case eShopOutsideState.pressdeliverys:
-						if(rhh.collider.gameObject == mcDelivery.gameObject){
+						if(hit.collider.gameObject == mcDelivery.gameObject){
 							StartCoroutine("BringInDeliveriesSequence");
 						}
 

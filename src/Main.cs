@@ -151,8 +151,7 @@ public class Main : MonoBehaviour {
 			musicSovs = music.GetComponent<AudioSource> ();
 			DontDestroyOnLoad (music);
 		}
-		AudioClip ad = (AudioClip)Resources.Load (name);
-		musicSovs.clip = ad;
+		musicSovs.clip = (AudioClip)Resources.Load (name);
 		musicSovs.loop = loop;
 		musicSovs.Play ();
 	}

@@ -68,11 +68,11 @@ public class PopItem : MonoBehaviour
 			tim += Time.deltaTime * spd;
 		}
 
-		bez = new Bezier(intermediatePos, refDirectionArrows[rand].transform.TransformDirection(new Vector3(-100, 0, 0)), refDirectionArrows[rand].transform.TransformDirection(new Vector3(0,0,0)), destinationPosition);
+		bez = new Bezier(intermediatePos, refDirectionArrows[rand].transform.TransformDirection(new Vector3(-100, 0, 0)), refDirectionArrows[rand].transform.TransformDirection(Vector3.zero), destinationPosition);
 
 
-		Hashtable hart = iTween.Hash("rotation",destinationRotation, "time",0.3f, "delay", 0.1f);
-		iTween.RotateTo(this.gameObject, hart);
+		Hashtable rotateArgs = iTween.Hash("rotation",destinationRotation, "time",0.3f, "delay", 0.1f);
+		iTween.RotateTo(this.gameObject, rotateArgs);
 
 
 		tim = 0;
