@@ -814,7 +814,7 @@ public class FlashAnimationManager : TPSpriteManager
     {
         GameObject fsobj = new GameObject("spr_" + spritename);
         fsobj.transform.parent = transform;
-        fsobj.transform.localScale = new Vector3(1, 1, 1);
+        fsobj.transform.localScale = Vector3.one;
         fsobj.AddComponent<MeshFilter>();
         fsobj.AddComponent<MeshRenderer>();
         fsobj.AddComponent<FlashSprite>();
@@ -872,7 +872,7 @@ public class FlashAnimationManager : TPSpriteManager
     {
         GameObject fmcobj = new GameObject("mc_" + sequencename);
         fmcobj.transform.parent = transform;
-        fmcobj.transform.localScale = new Vector3(1, 1, 1);
+        fmcobj.transform.localScale = Vector3.one;
         fmcobj.AddComponent<MeshFilter>();
         fmcobj.AddComponent<MeshRenderer>();
         fmcobj.AddComponent<FlashMovieClip>();
@@ -961,8 +961,7 @@ public class FlashAnimationManager : TPSpriteManager
 
         public FlashAnimationFrame getAnimFrame(int framenum)
         {
-            FlashAnimationFrame frame = frames[framenum];
-            return frame;
+            return frames[framenum];
         }
 
         public void queueSpritesForManager(FlashMovieClip mcOwner, float[] masterTrans2D = null, Transform masterTrans = null)
@@ -1072,13 +1071,13 @@ public class FlashAnimationManager : TPSpriteManager
                     {
                         // Check to see if it's own mcparent is set.
                         // IMPORTANT: This code assumes the movieclip is ALWAYS parented to something.
-                        bool tpSpriteManagerFound = false;
+                        bool ownerFound = false;
                         Transform t = fd.transform.parent;
-                        while (!tpSpriteManagerFound && t != null)
+                        while (!ownerFound && t != null)
                         {
                             if (t == mcOwner.transform)
                             {
-                                tpSpriteManagerFound = true;
+                                ownerFound = true;
                             }
                             else
                             {
@@ -1121,9 +1120,8 @@ public class FlashAnimationManager : TPSpriteManager
                             { wrtTransform = fd.GetMother().transform; }
 
 
-                            // Alternative calcuation: inversetransformpoint on matrix:	////// THIS IS THE MATH THAT MAKES NESTED INCLUSIONS WORK
-                            Vector3 position_chdlcl_wrt_parentdoc = fd.transform.position;
-                            position_chdlcl_wrt_parentdoc = wrtTransform.InverseTransformPoint(position_chdlcl_wrt_parentdoc);
+                            // Alternative calculation: inversetransformpoint on matrix:	////// THIS IS THE MATH THAT MAKES NESTED INCLUSIONS WORK
+                            Vector3 childPosition = wrtTransform.InverseTransformPoint(fd.transform.position);
 
 
 
@@ -1135,7 +1133,7 @@ public class FlashAnimationManager : TPSpriteManager
                             Vector2 scalerel = fd.transform.lossyScale;
                             scalerel.x = scalerel.x * (1.0f / wrtTransform.lossyScale.x);
                             scalerel.y = scalerel.y * (1.0f / wrtTransform.lossyScale.y);
-                            float[] subseqtransform = TPSpriteManager.createTransformMatrix(position_chdlcl_wrt_parentdoc, rotrel, scalerel, new Vector2());
+                            float[] subseqtransform = TPSpriteManager.createTransformMatrix(childPosition, rotrel, scalerel, new Vector2());
 
 
                             // EASIER TO DEAL WITH MOVIECLIPS
@@ -1190,15 +1188,15 @@ public class FlashAnimationManager : TPSpriteManager
 
         void FindParentDisplayMC(FlashDisplayObject mc)
         {
-            bool tpSpriteManagerFound = false;
+            bool parentFound = false;
             Transform t = mc.transform.parent;
-            while (!tpSpriteManagerFound && t != null)
+            while (!parentFound && t != null)
             {
-                FlashMovieClip spt = t.gameObject.GetComponent<FlashMovieClip>();
-                if (spt != null)
+                FlashMovieClip parentClip = t.gameObject.GetComponent<FlashMovieClip>();
+                if (parentClip != null)
                 {
-                    tpSpriteManagerFound = true;
-                    mc.displayInMovieclip = spt;
+                    parentFound = true;
+                    mc.displayInMovieclip = parentClip;
                     break;
                 }
                 t = t.parent;
@@ -1233,11 +1231,10 @@ public class FlashAnimationManager : TPSpriteManager
                     }
                 }
 
-                TPSpriteManager.TPSprite atposv2 = s;
                 // spriteWasQueued may return a changed sprite, letting the owner override the
                 // timeline pose.
-                atposv2 = mcOwner.spriteWasQueued(atposv2, masterTrans2D, masterTrans);
-                TPSpriteManager.TPSpriteWithTrans tpspt = mother.putSpriteInList(atposv2, masterTrans, masterTrans2D);
+                TPSpriteManager.TPSprite queuedSprite = mcOwner.spriteWasQueued(s, masterTrans2D, masterTrans);
+                TPSpriteManager.TPSpriteWithTrans tpspt = mother.putSpriteInList(queuedSprite, masterTrans, masterTrans2D);
                 
                 if (mcOwner != null)
                 {
