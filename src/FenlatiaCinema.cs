@@ -127,7 +127,7 @@ public class FenlatiaCinema : MonoBehaviour {
 	
 			vidInfoUrl = ep.GetElementValue("videourls");
 			// The item parser reads XML, so the JSON endpoint is switched to its XML form.
-			vidInfoUrl =(vidInfoUrl.Replace(".json",".xml"));
+			vidInfoUrl = vidInfoUrl.Replace(".json",".xml");
 		}
 
 		
@@ -152,15 +152,15 @@ public class FenlatiaCinema : MonoBehaviour {
 		Debug.Log("Got the daata: "+wwwload.text);
 		// These casts throw if the reply is not the expected JSON shape, which ends the coroutine
 		// with the loading indicator still showing.
-		var des = (Dictionary<string, object> )Json.Deserialize(wwwload.text);
-		var deslist = (List<object>)des["PromotionLists"];
-		Debug.Log("des: "+deslist.Count);
+		var catalogue = (Dictionary<string, object> )Json.Deserialize(wwwload.text);
+		var promotionLists = (List<object>)catalogue["PromotionLists"];
+		Debug.Log("des: "+promotionLists.Count);
 
 		List<VideoInfoItem> allvideos = new List<VideoInfoItem>();
-		foreach(Dictionary<string, object> vidCat in deslist)
+		foreach(Dictionary<string, object> vidCat in promotionLists)
 		{
 			Debug.Log("vidCat "+vidCat["HeaderText"]);
-			Debug.Log("url: "+(string)vidCat["Uri"]);
+			Debug.Log("url: "+vidCat["Uri"]);
 			string videoListUrl = (string)vidCat["Uri"];
 			wwwload = new WWW(videoListUrl);
 			while(!wwwload.isDone)
@@ -175,17 +175,17 @@ public class FenlatiaCinema : MonoBehaviour {
 			
 			var vidlistdata = (Dictionary<string, object> )Json.Deserialize(wwwload.text);
 			var vlist = (List<object>)vidlistdata["Content"];
-			foreach(Dictionary<string, object> ob in vlist)
+			foreach(Dictionary<string, object> entry in vlist)
 			{
 				VideoInfoItem vii = new VideoInfoItem();
 				vii.headerTxt = (string)vidCat["HeaderText"];
-				vii.guid = (string)ob["Id"];
+				vii.guid = (string)entry["Id"];
 				// The info URL is the base plus "/" plus the item Id, e.g. base ".../video.xml/"
 				// and Id "abc" give ".../video.xml//abc".
 				vii.dataUrl = vidInfoUrl+"/"+vii.guid;
 
 				allvideos.Add(vii);
-				Debug.Log("OB: "+ob["Id"]+"  url: "+vii.dataUrl);
+				Debug.Log("OB: "+entry["Id"]+"  url: "+vii.dataUrl);
 			}
 		}
 	
@@ -316,7 +316,6 @@ public class FenlatiaCinema : MonoBehaviour {
 			
 			string lclFile = PlayerPrefs.GetString("VideoDLC"+n+"Video", string.Empty);
 			string lclPreview = PlayerPrefs.GetString("VideoDLC"+n+"Preview", string.Empty);
-			string lclHeader = PlayerPrefs.GetString("VideoDLC"+n+"HeaderTxt", string.Empty);
 			bool isDownloaded = PlayerPrefs.GetInt("VideoDLC"+n+"IsDownloaded", 0) == 1;
 	
 			if(!isDownloaded)
@@ -371,7 +370,6 @@ public class FenlatiaCinema : MonoBehaviour {
 
 	void RefreshOfflineVideoList()
 	{
-		int numOffline = PlayerPrefs.GetInt("VideoDLCnumVideos", 0);
 		int numPresented = 0;
 		foreach(VideoItem vid in videos)
 		{
@@ -393,8 +391,6 @@ public class FenlatiaCinema : MonoBehaviour {
 	
 	void RemoveUnwantedLocalFiles()
 	{
-		bool WRITEONLY = false;
-		
 		string path;
 		path = Application.persistentDataPath + "/videos";
 		
@@ -407,9 +403,6 @@ public class FenlatiaCinema : MonoBehaviour {
 			
 			string lclFile = PlayerPrefs.GetString("VideoDLC"+n+"Video", string.Empty);
 			string lclPreview = PlayerPrefs.GetString("VideoDLC"+n+"Preview", string.Empty);
-			string lclHeader = PlayerPrefs.GetString("VideoDLC"+n+"HeaderTxt", string.Empty);
-			bool isDownloaded = PlayerPrefs.GetInt("VideoDLC"+n+"IsDownloaded", 0) == 1;
-
 			bool hasPreview = false;
 			foreach(VideoItem vi in videos)
 			{
@@ -425,17 +418,17 @@ public class FenlatiaCinema : MonoBehaviour {
 			
 			if(!hasPreview)
 			{
-				string ffull = path+"/"+lclFile;
-				if(File.Exists(ffull))
+				string filePath = path+"/"+lclFile;
+				if(File.Exists(filePath))
 				{
-					File.Delete(ffull);
+					File.Delete(filePath);
 				}
 				
-				ffull = path+"/"+lclPreview;
+				filePath = path+"/"+lclPreview;
 
-				if(File.Exists(ffull))
+				if(File.Exists(filePath))
 				{
-					File.Delete(ffull);	
+					File.Delete(filePath);	
 				}
 
 			}

@@ -51,9 +51,9 @@ public class MenuBar : MonoBehaviour
 		for (int j = 0; j < FoodConfigurator.minFrame; j++)
 			foodList.Add(null);
 
-		var ms = foodOrig.getAnimationSequence(FoodConfigurator.curGroupName);
+		var sequence = foodOrig.getAnimationSequence(FoodConfigurator.curGroupName);
         // Frames in the group's sequence, inclusive; a sequence from frame 5 to 14 gives 10 items.
-        nbItemsInGroup = ms.endFrame - ms.startframe + 1;
+        nbItemsInGroup = sequence.endFrame - sequence.startframe + 1;
 		foodList.Add(foodOrig);
 		int trayItemId = 0;
         // foodOrig itself is the first real item, so duplicates are added until the list holds
@@ -67,7 +67,6 @@ public class MenuBar : MonoBehaviour
 			foodList.Add(fmc);
 		}
 
-		float startSeqFrame = foodOrig.getAnimationSequence(FoodConfigurator.curGroupName).startframe;
         Vector3 pos = foodOrig.transform.position;
 		// yoff is zero, so every piece starts at foodOrig's position; actual placement happens
 		// later in ESetSubSetActive.
@@ -84,10 +83,10 @@ public class MenuBar : MonoBehaviour
 			fmc.transform.localScale = foodOrig.transform.localScale;
 			fmc.meshGeneration = FlashDisplayObject.eMeshGenerationType.includeInParent;
             BoxCollider cbox = fmc.GetComponent<BoxCollider>();
-            Vector3 cceent = cbox.center;
+            Vector3 center = cbox.center;
             // Shrinks the collider's vertical offset to 70 percent of the generated value.
-            cceent.y *= 0.7f;
-            cbox.center = cceent;
+            center.y *= 0.7f;
+            cbox.center = center;
 			fmc.name = "food " + trayItemId;
 			trayItemId++;
             lr++;
@@ -124,7 +123,6 @@ public class MenuBar : MonoBehaviour
         if (mayClick) {
 			if (!isDragging) {
                 int numtouch = Utils.GetNumInputPoints();
-                Vector3 pos = new Vector3();
                 for (int i = 0; i < numtouch; i++)
                 {
                     Vector2 point = Utils.GetInputPoint(i);
@@ -132,8 +130,6 @@ public class MenuBar : MonoBehaviour
 
                     Ray pickRay = Camera.mainCamera.ScreenPointToRay(point);
 				RaycastHit[] hits = Physics.RaycastAll(pickRay);
-				bool foundItem = false;
-				float mind = 0;
 				foreach (RaycastHit hit in hits)
 				{
                         for (int j = 0; j < activeFoodsFmcList.Count; j++)
@@ -184,7 +180,6 @@ public class MenuBar : MonoBehaviour
 								{
 									clickedItemTrayShadow = trayShadows[j];
 								}
-								foundItem = true;
 								break;
 							}
                             dragTouchStartX = hit.point.x;
@@ -260,7 +255,7 @@ public class MenuBar : MonoBehaviour
                     // Manhattan distance summed every frame; compared against 12 on release.
                     accumDraggedDist += Mathf.Abs( lastPos.x - newPos.x);
                     accumDraggedDist += Mathf.Abs(lastPos.y - newPos.y);
-                    lastPos = new Vector3(newPos.x, newPos.y, newPos.z);
+                    lastPos = newPos;
 
                     if (!dragTouchIsActive)
                     {
@@ -291,19 +286,17 @@ public class MenuBar : MonoBehaviour
                     }
 
 
-                    oldPos = new Vector3(newPos.x, newPos.y, newPos.z);
+                    oldPos = newPos;
 
                 }
 			}
 		}
 
-        Plane planep = new Plane(new Vector3(0, 0, -1), transform.position);
-
-        Ray rayff = Camera.mainCamera.ScreenPointToRay(new Vector3(Camera.mainCamera.pixelWidth,Camera.mainCamera.pixelHeight/2, 0));
-        rayff.direction *= 10;
-        Debug.DrawRay(rayff.origin, rayff.direction);
+        Ray edgeRay = Camera.mainCamera.ScreenPointToRay(new Vector3(Camera.mainCamera.pixelWidth,Camera.mainCamera.pixelHeight/2, 0));
+        edgeRay.direction *= 10;
+        Debug.DrawRay(edgeRay.origin, edgeRay.direction);
         Vector3 mypos = transform.position;
-        mypos.x = rayff.origin.x + curXoff ;
+        mypos.x = edgeRay.origin.x + curXoff ;
         // Eases curXoff toward xoff at a frame-rate scaled rate; mypos is computed but never
         // applied to the transform.
         curXoff += (xoff - curXoff) * Time.deltaTime * 20;
@@ -350,7 +343,6 @@ public class MenuBar : MonoBehaviour
         {
             setPanMove(0);
             int numtouch = Utils.GetNumInputPoints();
-            Vector3 pos = new Vector3();
             for (int i = 0; i < numtouch; i++)
             {
                 Vector2 point = Utils.GetInputPoint(i);
@@ -494,11 +486,11 @@ public class MenuBar : MonoBehaviour
 				if (j >= nbItemsInGroup) break;
 				if (j >= activeFoodsFmcList.Count) break;
 				if (j >= trayShadows.Length) break;
-				FlashMovieClip ffood = this.activeFoodsFmcList[j];
-				FlashMovieClip sshad = this.trayShadows[j];
-				sshad.gotoAndStop((int)ffood.curFrame);
-				sshad.transform.localScale = ffood.transform.localScale;
-				sshad.alpha = 1;
+				FlashMovieClip food = this.activeFoodsFmcList[j];
+				FlashMovieClip shadow = this.trayShadows[j];
+				shadow.gotoAndStop((int)food.curFrame);
+				shadow.transform.localScale = food.transform.localScale;
+				shadow.alpha = 1;
 			}
 			yield return null;
 		}
@@ -526,17 +518,17 @@ public class MenuBar : MonoBehaviour
         setDeadEndPieceVisibility(false);
 
     }
-    public void setDeadEndPieceVisibility(bool _bool)
+    public void setDeadEndPieceVisibility(bool visible)
     {
        if (FoodConfigurator.curGroupName == "is")
         {
             if (activeFoodsFmcList != null && activeFoodsFmcList.Count > 21)
             {
-                activeFoodsFmcList[21].visible = _bool;
-                trayShadows[21].visible = _bool;
+                activeFoodsFmcList[21].visible = visible;
+                trayShadows[21].visible = visible;
 
-                activeFoodsFmcList[9].visible = _bool;
-                trayShadows[9].visible = _bool;
+                activeFoodsFmcList[9].visible = visible;
+                trayShadows[9].visible = visible;
             }
         }
         else if (FoodConfigurator.curGroupName == "burger")
@@ -545,11 +537,11 @@ public class MenuBar : MonoBehaviour
         }
         else if (FoodConfigurator.curGroupName == "kage" && activeFoodsFmcList != null && activeFoodsFmcList.Count > 28)
         {
-                activeFoodsFmcList[23].visible = _bool;
-                trayShadows[23].visible = _bool;
+                activeFoodsFmcList[23].visible = visible;
+                trayShadows[23].visible = visible;
 
-                activeFoodsFmcList[28].visible = _bool;
-                trayShadows[28].visible = _bool;
+                activeFoodsFmcList[28].visible = visible;
+                trayShadows[28].visible = visible;
 		}
     }
 
@@ -559,7 +551,6 @@ public class MenuBar : MonoBehaviour
 	/// </summary>
 	IEnumerator ESetSubSetActive (int foodStep, int nbVisible , FoodConfigurator mustContain)
 	{
-		float yacc = 0;
 		float delayTiming = 0;
 		FlashSoundEventHandler fse = GetComponent<FlashMovieClip>().mother.GetComponent<FlashSoundEventHandler>();
 		if (nbVisible > 0)
@@ -585,8 +576,7 @@ public class MenuBar : MonoBehaviour
 						// Past the end of allPieces the last piece id is reused.
 						nextListId = pieceidlist.Length - 1;
 					}
-					int ranidx =  	nextListId;
-					int idx = pieceidlist[ranidx];
+					int idx = pieceidlist[nextListId];
 					candidate = this.foodList[idx];
 
 					foreach (FlashMovieClip fmc in activeFoodsFmcList)
@@ -620,8 +610,6 @@ public class MenuBar : MonoBehaviour
                 fingerHelp.play("finger_drag_horizontal", false, false);
                 fingerHelpId++;
 			}
-
-			int destrow = 0;
 
                  int side = UnityEngine.Random.Range(0, 10) < 5 ? -1 : 1;
 			int shadIdx = 0;
@@ -657,11 +645,11 @@ public class MenuBar : MonoBehaviour
 				trayShadows[i].gameObject.SetActive(true);
 				trayShadows[i].alpha = 1;
 				if (i >= trayShadows.Length) continue;
-				FlashMovieClip ffood = this.activeFoodsFmcList[i];
-				FlashMovieClip sshad = this.trayShadows[i];
+				FlashMovieClip food = this.activeFoodsFmcList[i];
+				FlashMovieClip shadow = this.trayShadows[i];
 
-				sshad.gotoAndStop((int)ffood.curFrame);
-				sshad.transform.localScale = ffood.transform.localScale;
+				shadow.gotoAndStop((int)food.curFrame);
+				shadow.transform.localScale = food.transform.localScale;
 			}
 			print(".............FINISHED landing blocks");
 		}
