@@ -12,15 +12,19 @@ public class FoodConfigurator : MonoBehaviour {
 	private static readonly string[] groupNames = { "burger", "kage", "is" };
 	private static readonly int[] groupFirstFrame = { 0, 7, 36 };
 	private static readonly int[] groupLastFrame = { 6, 35, 57 };
+	// Dead-end pieces, as positions in allPieces; they end an order, so only its top layer may be one.
+	private static readonly int[][] groupDeadEnds = { new int[0], new int[] { 23, 28 }, new int[] { 9, 21 } };
 
 	public static string curGroupName = groupNames[0];
 	public static int minFrame = groupFirstFrame[0];
 	public static int[] allPieces = Pieces(0);
+	private static int[] deadEnds = groupDeadEnds[0];
 
 	public static void SetFoodSubset(int subset){
 		curGroupName = groupNames[subset];
 		minFrame = groupFirstFrame[subset];
 		allPieces = Pieces(subset);
+		deadEnds = groupDeadEnds[subset];
 	}
 
 	private static int[] Pieces(int subset){
@@ -40,7 +44,11 @@ public class FoodConfigurator : MonoBehaviour {
 	public void GenerateRandomFood(){
 		order = new int[layerCount];
 		for(int i = 0; i < layerCount; i++){
-			order[i] = allPieces[Random.Range(0, allPieces.Length)];
+			int piece;
+			do
+				piece = Random.Range(0, allPieces.Length);
+			while(i < layerCount - 1 && System.Array.IndexOf(deadEnds, piece) >= 0);
+			order[i] = allPieces[piece];
 			layers[i].gotoAndStop(order[i]);
 		}
 	}

@@ -174,4 +174,17 @@ public class MakeFoodTests {
 		Assert.Equal(BuyingCharacter.eCharacterState.finished, scene.activeCharacters[0].state);
 		Assert.False(scene.menu.mayClick);
 	}
+
+	[Theory]
+	[InlineData(1, 23, 28)]
+	[InlineData(2, 9, 21)]
+	public void OrdersPutADeadEndPieceOnlyOnTop(int subset, int deadEnd, int otherDeadEnd){
+		FoodConfigurator.SetFoodSubset(subset);
+		FoodConfigurator food = Order().speechBubbleFood;
+		for(int n = 0; n < 200; n++){
+			food.GenerateRandomFood();
+			for(int i = 0; i < food.layerCount - 1; i++)
+				Assert.DoesNotContain(OrderedPiece(i) - FoodConfigurator.minFrame, new int[] { deadEnd, otherDeadEnd });
+		}
+	}
 }
